@@ -134,7 +134,7 @@ namespace BOIN_Calculations
             _patients = PatientList;
 
             // Decision, simple version
-            _decision.Status = TreatmentDecisionStatus.EnrollNextCohort;
+            _decision.Status = TreatmentDecisionStatus.tdsGO;
             _decision.DecisionTime = dtDecisionDate;
 
             // Current cohort number
@@ -216,11 +216,11 @@ namespace BOIN_Calculations
                         ComputeCombinationSelectMTDUsingLocalR();
                         _decision.ExtraInfo = _sProcessOutput;
                         // Trial is finished
-                        _decision.Status = TreatmentDecisionStatus.MTDFound;
+                        _decision.Status = TreatmentDecisionStatus.tdsSTOP_TRIALCOMPLETE;
                     }
                     else
                     {
-                        _decision.Status = TreatmentDecisionStatus.WaitForPendingOutcomes;
+                        _decision.Status = TreatmentDecisionStatus.tdsWAIT;
                         _decision.ExtraInfo = string.Empty;
                     }
                 }
@@ -238,7 +238,7 @@ namespace BOIN_Calculations
                         // Pending outcomes anywhere in the grid block a new decision for a full
                         // cohort, so the look-ahead branches in ComputeDecision_SingleMTD are
                         // reached here only with nothing pending.
-                        _decision.Status = TreatmentDecisionStatus.WaitForPendingOutcomes;
+                        _decision.Status = TreatmentDecisionStatus.tdsWAIT;
                         _decision.ExtraInfo = string.Empty;
                         return _decision;
                     }
@@ -260,7 +260,7 @@ namespace BOIN_Calculations
                     DisplayDecisionDetails();
 
                     // Handle the end-of-trial scenarios where the last dose recommendation and the MTD must be different
-                    if (_decision.Status == TreatmentDecisionStatus.MTDFound || _decision.Status == TreatmentDecisionStatus.TerminateTrial)
+                    if (_decision.Status == TreatmentDecisionStatus.tdsSTOP_TRIALCOMPLETE || _decision.Status == TreatmentDecisionStatus.tdsSTOP_EARLY_CONVERGED)
                     {
                         ComputeCombinationSelectMTDUsingLocalR();
                         _decision.ExtraInfo = _decision.ExtraInfo + Environment.NewLine + Environment.NewLine + _sProcessOutput;
@@ -281,7 +281,7 @@ namespace BOIN_Calculations
                 StringBuilder sb = new StringBuilder();
                 sb.AppendFormat("While attempting to compute the next decision the following occurred:{0}{0}{1}{0}", Environment.NewLine, e.ToString());
                 _decision.ExtraInfo = sb.ToString();
-                _decision.Status = TreatmentDecisionStatus.Error;
+                _decision.Status = TreatmentDecisionStatus.tdsERROR;
             }
             return _decision;
         }
@@ -308,11 +308,11 @@ namespace BOIN_Calculations
                 // Every patient counts toward the outcome tally, pending ones included; a pending
                 // patient adds to npts but not to ntox.
                 _mOutcomeTallies[iDefineddose, iDefinedDoseB]++;
-                if (_patients[cnt].OutcomeCode == ThreeStateLogical.True)
+                if (_patients[cnt].OutcomeCode == ThreeStateLogical.tslYES)
                 {
                     _mToxicityTallies[iDefineddose, iDefinedDoseB]++;
                 }
-                else if (_patients[cnt].OutcomeCode == ThreeStateLogical.NotKnown)
+                else if (_patients[cnt].OutcomeCode == ThreeStateLogical.tslUNKNOWN)
                 {
                     _mPendingTallies[iDefineddose, iDefinedDoseB]++;
                     _numTotalPending++;
@@ -395,7 +395,7 @@ namespace BOIN_Calculations
 
             if (_numTotalPending != 0)
             {
-                _decision.Status = TreatmentDecisionStatus.WaitForPendingOutcomes;
+                _decision.Status = TreatmentDecisionStatus.tdsWAIT;
                 _decision.ExtraInfo = string.Empty;
                 return;
             }
@@ -409,7 +409,7 @@ namespace BOIN_Calculations
 
             // The dose is only taken when R's last line was a dose; termination and MTD-not-found
             // statuses set inside ProcessListOfLookaheadOutcomes are left as they are.
-            if (_decision.Status == TreatmentDecisionStatus.EnrollNextCohort)
+            if (_decision.Status == TreatmentDecisionStatus.tdsGO)
             {
                 _decision.TreatmentIndexA = mDoseDecisions[0, 0];
                 _decision.TreatmentIndexB = mDoseDecisions[0, 1];
@@ -449,7 +449,7 @@ namespace BOIN_Calculations
 
             // A termination from R because of the patient count overrides everything else, and
             // ExtraInfo already holds R's message.
-            if (_decision.Status == TreatmentDecisionStatus.TerminateTrial)
+            if (_decision.Status == TreatmentDecisionStatus.tdsSTOP_EARLY_CONVERGED)
             {
                 return;
             }
@@ -460,7 +460,7 @@ namespace BOIN_Calculations
             if (boAllTooToxic)
             {
                 // Lowest dose is too toxic so trial is over
-                _decision.Status = TreatmentDecisionStatus.MTDNotFound;
+                _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY;
                 _decision.ExtraInfo = "Terminate the trial because the lowest dose is too toxic";
                 return;
             }
@@ -471,7 +471,7 @@ namespace BOIN_Calculations
             {
                 if (mDoseDecisions[cnt, 0] != mDoseDecisions[0, 0] || mDoseDecisions[cnt, 1] != mDoseDecisions[0, 1])
                 {
-                    _decision.Status = TreatmentDecisionStatus.WaitForPendingOutcomes;
+                    _decision.Status = TreatmentDecisionStatus.tdsWAIT;
                     _decision.ExtraInfo = "";
                     return;
                 }
@@ -487,7 +487,7 @@ namespace BOIN_Calculations
                 // Same dose
                 _decision.TreatmentIndexA = mDoseDecisions[0, 0];
                 _decision.TreatmentIndexB = mDoseDecisions[0, 1];
-                _decision.Status = TreatmentDecisionStatus.EnrollNextCohort;
+                _decision.Status = TreatmentDecisionStatus.tdsGO;
                 return;
             }
 
@@ -500,7 +500,7 @@ namespace BOIN_Calculations
                 {
                     _decision.TreatmentIndexA = mDoseDecisions[0, 0];
                     _decision.TreatmentIndexB = mDoseDecisions[0, 1];
-                    _decision.Status = TreatmentDecisionStatus.EnrollNextCohort;
+                    _decision.Status = TreatmentDecisionStatus.tdsGO;
                     return;
 
                 }
@@ -514,7 +514,7 @@ namespace BOIN_Calculations
                 if (boAllTooToxic)
                 {
                     // Lowest dose is too toxic so trial is over
-                    _decision.Status = TreatmentDecisionStatus.MTDNotFound;
+                    _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY;
                     _decision.ExtraInfo = "Terminate the trial because the lowest dose is too toxic";
                     return;
                 }
@@ -525,7 +525,7 @@ namespace BOIN_Calculations
                 {
                     if (mDoseDecisions[cnt, 0] != mDoseDecisions[0, 0] || mDoseDecisions[cnt, 1] != mDoseDecisions[0, 1])
                     {
-                        _decision.Status = TreatmentDecisionStatus.WaitForPendingOutcomes;
+                        _decision.Status = TreatmentDecisionStatus.tdsWAIT;
                         _decision.ExtraInfo = string.Empty;
                         return;
                     }
@@ -534,7 +534,7 @@ namespace BOIN_Calculations
                 // Finally, we have a decision!!
                 _decision.TreatmentIndexA = mDoseDecisions[0, 0];
                 _decision.TreatmentIndexB = mDoseDecisions[0, 1];
-                _decision.Status = TreatmentDecisionStatus.EnrollNextCohort;
+                _decision.Status = TreatmentDecisionStatus.tdsGO;
                 return;
             }
 
@@ -546,7 +546,7 @@ namespace BOIN_Calculations
                 {
                     _decision.TreatmentIndexA = mDoseDecisions[0, 0]; 
                     _decision.TreatmentIndexB = mDoseDecisions[0, 1]; 
-                    _decision.Status = TreatmentDecisionStatus.EnrollNextCohort;
+                    _decision.Status = TreatmentDecisionStatus.tdsGO;
                     return;
                 }
                 // Create two arrays contrived from possible pending outcomes
@@ -559,7 +559,7 @@ namespace BOIN_Calculations
                 if (boAllTooToxic)
                 {
                     // Lowest dose is too toxic so trial is over
-                    _decision.Status = TreatmentDecisionStatus.MTDNotFound;
+                    _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY;
                     _decision.ExtraInfo = "Terminate the trial because the lowest dose is too toxic";
                     return;
                 }
@@ -569,7 +569,7 @@ namespace BOIN_Calculations
                   {
                       if (mDoseDecisions[cnt, 0] != mDoseDecisions[0, 0] || mDoseDecisions[cnt, 1] != mDoseDecisions[0, 1])
                       {
-                          _decision.Status = TreatmentDecisionStatus.WaitForPendingOutcomes;
+                          _decision.Status = TreatmentDecisionStatus.tdsWAIT;
                           _decision.ExtraInfo = string.Empty;
                           return;
                       }
@@ -578,13 +578,13 @@ namespace BOIN_Calculations
                 _decision.TreatmentIndexA = mDoseDecisions[0, 0];
                 _decision.TreatmentIndexB = mDoseDecisions[0, 1];
                 
-                _decision.Status = TreatmentDecisionStatus.EnrollNextCohort;
+                _decision.Status = TreatmentDecisionStatus.tdsGO;
                 return;
             }
 
             // Reached only if neither move is nonzero, which the same-dose check above already
             // handles.
-            _decision.Status = TreatmentDecisionStatus.WaitForPendingOutcomes;
+            _decision.Status = TreatmentDecisionStatus.tdsWAIT;
             _decision.ExtraInfo = "";
             return;
         }
@@ -863,7 +863,7 @@ namespace BOIN_Calculations
                 {
                     if (outcomes[cnt].Contains(@"Terminate the trial due to exhausting"))
                     {
-                        _decision.Status = TreatmentDecisionStatus.MTDFound;
+                        _decision.Status = TreatmentDecisionStatus.tdsSTOP_TRIALCOMPLETE;
                         _decision.ExtraInfo = outcomes[cnt];  //show it....
 
                         // Contour exhaustion ends the trial with MTD found at once and returns
@@ -877,7 +877,7 @@ namespace BOIN_Calculations
                         // rows; they also make those rows disagree with any real dose in the
                         // unanimity check.
                         mDoseDecisions[cnt, 0] = -1;
-                        _decision.Status = TreatmentDecisionStatus.MTDNotFound;
+                        _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY;
                         _decision.ExtraInfo = outcomes[cnt];
 
                     }
@@ -885,7 +885,7 @@ namespace BOIN_Calculations
                     {
                         iMTDContourStopsEarlyCount++;
                         mDoseDecisions[cnt, 0] = -2;
-                        _decision.Status = TreatmentDecisionStatus.TerminateTrial;
+                        _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY_CONVERGED;
                         _decision.ExtraInfo = outcomes[cnt];
 
 
@@ -923,7 +923,7 @@ namespace BOIN_Calculations
                         }
                         // Status and ExtraInfo are overwritten by each line, so after the loop
                         // they reflect the last line R printed.
-                        _decision.Status = TreatmentDecisionStatus.EnrollNextCohort;
+                        _decision.Status = TreatmentDecisionStatus.tdsGO;
                         _decision.ExtraInfo = outcomes[cnt];
                     }
                 }
@@ -931,7 +931,7 @@ namespace BOIN_Calculations
                 {
                     if (outcomes[cnt].Contains(@"Terminate the trial because the number of patients"))
                     {
-                        _decision.Status = TreatmentDecisionStatus.TerminateTrial;
+                        _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY_CONVERGED;
                         _decision.ExtraInfo = outcomes[cnt];  //show it....
 
                         return false; // must terminate this loop here, otherwise may get next terminate signal to overwrite this one 
@@ -940,7 +940,7 @@ namespace BOIN_Calculations
                     {
                         iTooToxicCount++;
                         mDoseDecisions[cnt, 0] = -1;
-                        _decision.Status = TreatmentDecisionStatus.MTDNotFound;
+                        _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY;
                         _decision.ExtraInfo = outcomes[cnt];
 
                     }
@@ -973,7 +973,7 @@ namespace BOIN_Calculations
                             }
 
                         }
-                        _decision.Status = TreatmentDecisionStatus.EnrollNextCohort;
+                        _decision.Status = TreatmentDecisionStatus.tdsGO;
                         _decision.ExtraInfo = outcomes[cnt];
                     }
                 }
