@@ -242,7 +242,7 @@ namespace TelemetryClientTools
                             catch (Exception exe)
                             {
                                 sErrorMsg = "CurrentVersion (" + sCurrentVersion + ") and/or NewVersion (" + sNewVersion + ") don't look valid. \n";
-                                exe.ToString();
+                                sDetailedErrorMsg = exe.ToString();
                             }
                         }
 

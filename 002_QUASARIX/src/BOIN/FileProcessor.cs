@@ -22,6 +22,21 @@ namespace BOIN
         private int _totalImageFiles;
         private int _totalLogFiles;
 
+        /// <summary>
+        /// Text and image files read by the last ReadFiles.
+        /// </summary>
+        public IReadOnlyList<GenericFileEntity> FileEntities { get { return _lsEntity.AsReadOnly(); } }
+
+        /// <summary>
+        /// Files of the last ReadFiles that failed to read or are of an unknown type.
+        /// </summary>
+        public IReadOnlyList<GenericFileEntity> FailedFileEntities { get { return _lsFailedFileEntity.AsReadOnly(); } }
+
+        /// <summary>
+        /// Log files read by the last ReadFiles.
+        /// </summary>
+        public IReadOnlyList<GenericFileEntity> LoggingFileEntities { get { return _lsLoggingFileEntity.AsReadOnly(); } }
+
         #region mapping between extension and file type
 
         /// <summary>
@@ -291,8 +306,8 @@ namespace BOIN
                     String strErrLine = e.Message;
                     lsImageLines.Add(strErrLine);
 
-                    // No FileName is set here, so SaveFile skips this entity.
                     retFile = new GenericFileEntity();
+                    retFile.FileName = fInfo.Name;
                     retFile.SetData(lsImageLines);
                     retFile.FileType = GenericFileEntity.FileTypes.eOther;
                 }//catch

@@ -59,8 +59,7 @@ namespace BOIN
         [XmlIgnore]
         public string[] TextData
         {
-            // Text is decoded as UTF-8, but SetData encodes with ASCII, so a line with non-ASCII
-            // characters comes back changed after a round trip.
+            // Text is encoded and decoded as UTF-8.
             get
             {
                 string[] data;
@@ -125,7 +124,7 @@ namespace BOIN
                 if (line != null)
                 {
                     //2. Get the text
-                    rowBytes = System.Text.Encoding.ASCII.GetBytes(line);
+                    rowBytes = System.Text.Encoding.UTF8.GetBytes(line);
 
                     //3. Add to list
                     bytes.Add(rowBytes);

@@ -94,16 +94,10 @@ namespace QUASARIX.Pelnovan.Utilities
                 m_psExtraInfo = value;
             }
         }
-        /// <summary>
-        /// Only the calendar day is returned; the time of day that was set is kept in the field but
-        /// dropped on every read.
-        /// </summary>
         public DateTime DecisionTime 
         {
             get {
-                    // For example, setting 14:30 on some day and reading it back gives midnight of
-                    // that same day.
-                    return m_dtDecisionTime.Date ;
+                    return m_dtDecisionTime ;
             }
             set {
                     m_dtDecisionTime = value ;
