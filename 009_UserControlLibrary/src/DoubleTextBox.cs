@@ -669,9 +669,8 @@ namespace UserControlLibrary
 
         private void m_txtBox_MouseWheel(object sender, MouseEventArgs e)
         {
-            // Integer division: a Delta smaller than 120 in magnitude gives 0 and counts as down,
-            // e.g. +60 / 120 = 0 gives eDown.
-            NudgeDirection iDirection = (e.Delta/120 > 0) ? NudgeDirection.eUp : NudgeDirection.eDown;
+            // The sign of Delta gives the direction, so a step under 120 (e.g. +60) counts too.
+            NudgeDirection iDirection = (e.Delta > 0) ? NudgeDirection.eUp : NudgeDirection.eDown;
             if (NudgeControlValue( iDirection ))
             {
                 OnDoubleTextValueChanged( System.EventArgs.Empty );

@@ -81,8 +81,7 @@ namespace UserControlLibrary
 			// up.
 			double dIncrementAmount = 0.7 / RowsPerScenario;
 			double dRunningSum = dIncrementAmount;
-			dRunningSum = Math.Round(dRunningSum, 2);
-			newRow.Probability = dRunningSum;
+			newRow.Probability = Math.Round(dRunningSum, 2);
 
 			Rows.Add(newRow);
 			for (int i = 1; i < RowsPerScenario; ++i)

@@ -193,11 +193,10 @@ namespace UserControlLibrary
             {
                 for (int i = 0; i < this.RowsPerScenario; i++)
                 {
-                    // The row is copied before removal. Each pass takes whichever row now sits at
-                    // iFirstRow and reinserts it at iSecondRow.
-                    DataRow drCurrent = CopyScenario(this.GridData.Rows[iFirstRow]);
-                    GridData.Rows.RemoveAt(iFirstRow);
-                    GridData.Rows.InsertAt(drCurrent, iSecondRow);
+                    // The contents of the two scenarios are swapped row by row, as GridList does.
+                    object[] aCurrent = this.GridData.Rows[iFirstRow + i].ItemArray;
+                    this.GridData.Rows[iFirstRow + i].ItemArray = this.GridData.Rows[iSecondRow + i].ItemArray;
+                    this.GridData.Rows[iSecondRow + i].ItemArray = aCurrent;
                 }
                 UserIsChangingData = true;    //resume data update events
                 return true;
@@ -360,7 +359,27 @@ namespace UserControlLibrary
         #region setupdefaults
         public void SetupDefaultScenarios(double[,] mTrueProbs)
         {
+            UserIsChangingData = false;    //stop data update events
+            this.GridData.Rows.Clear();
 
+            // One table row per matrix row. Every RowsPerScenario rows make one scenario, and
+            // the matrix columns fill the probability columns from column 2 on.
+            for (int iRow = 0; iRow < mTrueProbs.GetLength(0); iRow++)
+            {
+                int i = iRow % this.RowsPerScenario;
+                DataRow dr = this.GridData.NewRow();
+                dr["Scenario Name"] = (i == 0) ? GetUniqueName("Scenario") : "";
+                dr[1] = i + 1;
+
+                for (int iCol = 0; iCol < mTrueProbs.GetLength(1); iCol++)
+                {
+                    dr[2 + iCol] = mTrueProbs[iRow, iCol];
+                }
+
+                this.GridData.Rows.Add(dr);
+            }
+
+            UserIsChangingData = true;    //resume data update events
         }
         #endregion
 
