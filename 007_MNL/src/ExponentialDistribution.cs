@@ -112,9 +112,9 @@ namespace MNL
         /// </summary>
         public double LogPDF(double x)
         {
-            // Negative x returns NaN here, while PDF returns 0 for the same input.
+            // Negative x has zero density, so its log is negative infinity.
             if (x < 0)
-                return double.NaN;
+                return double.NegativeInfinity;
 
             // The log is taken piecewise so large x does not underflow through Exp.
             return Math.Log(m_rate) - x * m_rate;

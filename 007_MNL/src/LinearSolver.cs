@@ -33,8 +33,8 @@ namespace MNL
             }
 
             m_size = M.NumRows;
-            // The caller's matrix is factored in place; it holds L and U after this call.
-            m_factoredMatrix = M;
+            // A copy is factored, so the caller's matrix is left unchanged.
+            m_factoredMatrix = new Matrix(M);
             m_index = new int[m_size];
             // Factoring once here lets repeated Solve calls reuse it.
             LU_Factor();
@@ -88,9 +88,11 @@ namespace MNL
                     rhs.Length);
                 throw new ArgumentException(msg);
             }
-            // solution is passed by value; the result is written into rhs in place, not into the
-            // caller's solution.
-            LU_Solve(rhs, out solution);
+            // LU_Solve works on a copy of rhs; the result is copied into the caller's solution.
+            Vector result;
+            LU_Solve(rhs, out result);
+            for (int i = 0; i < m_size; i++)
+                solution[i] = result[i];
         }
 
         // Create an "LU" factorization of the matrix/ system.
@@ -188,9 +190,8 @@ namespace MNL
             bool firstNonzeroB = false;
 
             double temp = 0.0;
-            // This replaces the fresh vector with rhs itself, so rhs is overwritten with the
-            // result.
-            solution = rhs;
+            // Work on a copy of rhs, so the caller's rhs is left unchanged.
+            solution = new Vector(rhs);
             ll = 0;
 
             for (k = 0; k < m_size; k++)

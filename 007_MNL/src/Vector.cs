@@ -80,8 +80,8 @@ namespace MNL
         // Get an iterator over the vector
         public IEnumerator GetEnumerator()
         {
-            // This enumerates the whole backing array, including capacity beyond Length.
-            return m_array.GetEnumerator();
+            // Only the first Length entries are enumerated, not spare capacity.
+            return ((double[])this).GetEnumerator();
         }
 
         // Display the vector, using the m_delimiter as a delimiter.
@@ -353,23 +353,23 @@ namespace MNL
             // are immutably sized.
             if (newSize <= m_array.Length)
             {
-                // array doesn't need to be resized
+                // array doesn't need to be resized; entries grown back into are zeroed
+                for (int i = m_size; i < newSize; i++)
+                    m_array[i] = 0;
                 m_size = newSize;
-                // Shrinking keeps the old entries in spare capacity; growing back within capacity
-                // shows them again.
                 return;
             }
 
             double[] buffer = new double[newSize];
-            // m_size is set before the zero-fill loop, so that loop starts at newSize and never
-            // runs; the new array is already zeroed.
-            m_size = newSize;
 
             if (retainOldData)
             {
-                // Copies the whole old array, including entries beyond the old length.
-                m_array.CopyTo(buffer, 0);
+                // Copies only the old Length entries, not spare capacity.
+                Array.Copy(m_array, buffer, m_size);
             }
+            // m_size is set after the copy, so the zero-fill loop below never runs; the new
+            // array is already zeroed.
+            m_size = newSize;
 
             for (int i = m_size; i < newSize; i++)
             {
