@@ -638,9 +638,13 @@ namespace BOIN
                     else
                     {
                         int MTD = SelectMTD(numPatientsTreated, numToxicities, doseEliminated);
-                        // Stopped trials are left out, so selection percentages over doses add to
-                        // 100 minus the early-stop percentage.
-                        numDosesSummary[MTD] ++;
+                        // Stopped trials and trials left with no MTD (iNotApplicableFlag) count as
+                        // early stops, so selection percentages over doses add to 100 minus the
+                        // early-stop percentage.
+                        if (MTD == iNotApplicableFlag)
+                            numEarlyStopFromToxicity++;
+                        else
+                            numDosesSummary[MTD] ++;
                     }
                 }
 
@@ -696,22 +700,15 @@ namespace BOIN
                 {
                     Console.Write("{0, -10:F2} ", _ScenarioSummary[numDoses * i + j, 3]);
                 }
-            }
 
-            double numToxicities = 0, numPatientsTreated = 0;
-            for (int j = 0; j < numDoses; j++)
-            {
-                // Totals cover only the first scenario's rows, matching the first-scenario
-                // early-stop percentage printed below.
-                numToxicities += _ScenarioSummary[j, 3]; //Number of toxicities observed at j dose level
-                numPatientsTreated += _ScenarioSummary[j, 2]; // Number of patients treated at j dose level
+                // Each scenario's totals and early-stop percentage sit on its first-dose row.
+                Console.WriteLine();
+                Console.WriteLine("Average number of toxicities: {0}", _ScenarioSummary[numDoses * i, 5]);
+                Console.WriteLine("Average number of patients: {0}", _ScenarioSummary[numDoses * i, 4]);
+                Console.WriteLine("Percentage of early stopping due to toxicity: {0}", _vPercentEarlyStopping[i]);
+                Console.WriteLine("Risk of poor allocation: ");
+                Console.WriteLine("Risk of high toxicity: ");
             }
-            Console.WriteLine();
-            Console.WriteLine("Average number of toxicities: {0}", numToxicities);
-            Console.WriteLine("Average number of patients: {0}", numPatientsTreated);
-            Console.WriteLine("Percentage of early stopping due to toxicity: {0}", _vPercentEarlyStopping[0]);
-            Console.WriteLine("Risk of poor allocation: ");
-            Console.WriteLine("Risk of high toxicity: ");
           
         }
     }
