@@ -75,8 +75,9 @@ namespace QUASARIX.Pelnovan.Utilities
 				// dropped once the default is read.
 				if ((boFirstReadFailed || (myStrmRead == null)) && (strmDefaultDataStream != null))
 				{
-					//Fall through to usage of default data
-					myStrmRead = new StreamReader(strmDefaultDataStream);
+					//Fall through to usage of default data, from its start and left open for the next read
+					strmDefaultDataStream.Position = 0;
+					myStrmRead = new StreamReader(strmDefaultDataStream, Encoding.UTF8, true, 1024, leaveOpen: true);
 					ReadInputFile_FromStreamReader(myStrmRead, sbFileContents, out sbReadErrors);
 					if (sbReadErrors.Length > 0)
 					{
@@ -94,8 +95,7 @@ namespace QUASARIX.Pelnovan.Utilities
 			{
 				if (myStrmRead != null)
 				{
-					// Closing the reader also closes the default stream, so DefaultInputStream can
-					// be read only once.
+					// The default stream was read with leaveOpen, so it stays open for later reads.
 					myStrmRead.Close();
 				}
 			}

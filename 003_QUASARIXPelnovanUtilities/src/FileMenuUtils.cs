@@ -63,12 +63,13 @@ namespace QUASARIX.Pelnovan.Utilities
 
             Frm.LogEvent("Attempting to Construct Default InputData Stream from Embedded Resource", "Information");
 
-            // An unknown resource name gives a null stream without reaching the catch, so
-            // DefaultInputStream can be null after either branch.
+            // The resource is looked up in the host form's assembly. An unknown resource name gives
+            // a null stream without reaching the catch, so DefaultInputStream can be null after
+            // either branch.
             try
             {
                 string sDefaultInputDataName = Frm.DefaultDataStreamPath;
-                _fileSaveDialog.DefaultInputStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(sDefaultInputDataName);
+                _fileSaveDialog.DefaultInputStream = Frm.GetType().Assembly.GetManifestResourceStream(sDefaultInputDataName);
                 Frm.LogEvent("Constructing Default InputData Stream from Embedded Resource was SUCCESSFUL", "Information");
             }
             catch (Exception)
@@ -228,7 +229,7 @@ namespace QUASARIX.Pelnovan.Utilities
             //set return result
             DialogResult dlgReturnResult = DialogResult.None;
             //create an old filename place holder
-            string strOldFileName = string.Empty;
+            string strOldFileName = _fileSaveDialog.FullFileName;
             //if we are NOT busy with a long calculation, then...
             if (!Frm.BusyDoing_LongCalculations())
             {
@@ -274,7 +275,12 @@ namespace QUASARIX.Pelnovan.Utilities
                         }
 
                         //if we are reading ANY file (ESP. for --RECENTLY USED FILES-- or a MISSING one), then fileReadsuccess should still be true.
-                        fileReadSuccess = _fileSaveDialog.FileOpen(sbOutput, sbError, displayPathInOpenDialog: !boFilePath);
+                        fileReadSuccess = _fileSaveDialog.FileOpen(sbOutput, sbError, boGetFileNameViaDialog: !boFilePath);
+                        // Cancel in the Open dialog leaves all as it was.
+                        if (!fileReadSuccess)
+                        {
+                            return DialogResult.Cancel;
+                        }
                         //IF: Everything worked out, then...
                         if ((sbError.Length == 0) && fileReadSuccess)
                         {
@@ -363,7 +369,7 @@ namespace QUASARIX.Pelnovan.Utilities
                 }
                 else
                 {
-                    // Puts back the name saved before an explicit-path open.
+                    // Puts back the name held before this open.
                     _fileSaveDialog.FullFileName = strOldFileName;
                     Frm.LogEvent(sbError.ToString(), "Error");
                 }

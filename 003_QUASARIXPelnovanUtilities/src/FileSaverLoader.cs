@@ -105,14 +105,12 @@ namespace QUASARIX.Pelnovan.Utilities
 		}
 
 		/// <summary>
-		/// Only the immediate parent directory of sFullPath is compared, as an exact,
-		/// case-insensitive ordinal match. "C:\Data\x.html" matches "c:\data", but
-		/// "C:\Data\Sub\x.html" does not.
+		/// sDirectory is a directory, compared as an exact, case-insensitive ordinal match.
+		/// "C:\Data" matches "c:\data", but "C:\Data\Sub" does not.
 		/// </summary>
-		bool PathIsProhbited(string sFullPath)
+		bool PathIsProhbited(string sDirectory)
 		{
 			bool boRetVal = false;
-			string sDirectory = Path.GetDirectoryName(sFullPath);
 			foreach (string eachDontSaveHere in DontSaveHere_Directories )
 			{
 				if (String.Compare( sDirectory, eachDontSaveHere, StringComparison.OrdinalIgnoreCase) == 0)
@@ -334,6 +332,53 @@ namespace QUASARIX.Pelnovan.Utilities
 				_dataReaderWriter.ReadFromDisk( FullFileName, null, sbFileContents, sbError );
 			}
 			return boRetVal;
+		}
+
+		/// <summary>
+		/// Writes to FullFileName, or asks for a name through FileSaveAs when its folder is
+		/// prohibited. Yes means written; a file held by another program gives Abort, reported in
+		/// sbError.
+		/// </summary>
+		public DialogResult FileSave(string sData, StringBuilder sbError)
+		{
+			if (PathIsProhbited(FullFileDirectory))
+			{
+				return FileSaveAs(sData, sbError);
+			}
+			try
+			{
+				_dataReaderWriter.Save(FullFileName, sData);
+			}
+			catch (IOException)
+			{
+				GetMessageAbout_LockedFile(FullFileName, sbError);
+				return DialogResult.Abort;
+			}
+			return DialogResult.Yes;
+		}
+
+		/// <summary>
+		/// Asks for a name and writes to it; FullFileName becomes that name only once it is
+		/// written. Cancel leaves all as it was.
+		/// </summary>
+		public DialogResult FileSaveAs(string sData, StringBuilder sbError)
+		{
+			string sFullFSName = this.FullFileName;
+			DialogResult dlgResult = GetFilename_ViaSaveFileDialog(ref sFullFSName);
+			if (DialogResult.Yes == dlgResult)
+			{
+				try
+				{
+					_dataReaderWriter.Save(sFullFSName, sData);
+					this.FullFileName = sFullFSName;
+				}
+				catch (IOException)
+				{
+					GetMessageAbout_LockedFile(sFullFSName, sbError);
+					dlgResult = DialogResult.Abort;
+				}
+			}
+			return dlgResult;
 		}
 
 		/// <summary>

@@ -39,11 +39,11 @@ namespace QUASARIX.Pelnovan.Utilities
 
         }
         /// <summary>
-        /// This writes no div, yet CloseTable also emits a closing div tag.
+        /// This opens a div as well as a table, and CloseTable closes both.
         /// </summary>
         public static void OpenTable(ref StringBuilder sbHTML)
         {
-            sbHTML.Append("\n<table style=\"width:100%\" cellpadding=\"6\" cellspacing=\"0\"> ");
+            sbHTML.Append("\n<div> \n<table style=\"width:100%\" cellpadding=\"6\" cellspacing=\"0\"> ");
         }
         public static void OpenTableWithBorders(ref StringBuilder sbHTML)
         {

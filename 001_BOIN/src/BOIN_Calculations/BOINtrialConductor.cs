@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Diagnostics;
+using System.Globalization;
 using BOIN;
 using QUASARIX.Pelnovan.Utilities;
 
@@ -737,9 +738,9 @@ namespace BOIN_Calculations
             {
                 sbFnCall.Append("next.comb(");
             }
-            // Numbers are formatted with the current culture, so a locale using a comma decimal
-            // separator would write invalid R arguments such as 0,3.
-            sbFnCall.AppendFormat("target={0}, npts=npts, ntox=ntox,", td.TargetToxicityProbability);
+            // Numbers are formatted with the invariant culture, so a locale using a comma decimal
+            // separator still writes valid R arguments such as 0.3.
+            sbFnCall.AppendFormat(CultureInfo.InvariantCulture, "target={0}, npts=npts, ntox=ntox,", td.TargetToxicityProbability);
             // R dose levels are 1-based, so the 0-based indices are shifted up by one.
             sbFnCall.AppendFormat("dose.curr=c({0},{1}), ", _iCurrDoseIdxA + 1, _iCurrDoseIdxB + 1);
 
@@ -761,9 +762,9 @@ namespace BOIN_Calculations
                 sbFnCall.AppendFormat("cohortsize={0}, ", td.CohortSize);
             }
 
-            sbFnCall.AppendFormat("n.earlystop={0}, p.saf={1}, ", td.EarlyStop, td.AcceptableToxicity_LowerBound);
+            sbFnCall.AppendFormat(CultureInfo.InvariantCulture, "n.earlystop={0}, p.saf={1}, ", td.EarlyStop, td.AcceptableToxicity_LowerBound);
 
-            sbFnCall.AppendFormat("p.tox={0}, cutoff.eli={1}, ", td.AcceptableToxicity_UpperBound, td.EliminateDoseThreshold);
+            sbFnCall.AppendFormat(CultureInfo.InvariantCulture, "p.tox={0}, cutoff.eli={1}, ", td.AcceptableToxicity_UpperBound, td.EliminateDoseThreshold);
 
             if (td.ExtraSafe)
             {
@@ -773,7 +774,7 @@ namespace BOIN_Calculations
             {
                 sbFnCall.Append("extrasafe=FALSE, ");
             }
-            sbFnCall.AppendFormat("offset={0})", td.Offset);
+            sbFnCall.AppendFormat(CultureInfo.InvariantCulture, "offset={0})", td.Offset);
 
 
             // Create terms for Outcomes and Toxicities
@@ -1051,7 +1052,7 @@ namespace BOIN_Calculations
 
             // Function call
             StringBuilder sbFnCall = new StringBuilder("select.mtd.comb(");
-            sbFnCall.AppendFormat("target={0}, npts=npts, ntox=ntox,", td.TargetToxicityProbability);
+            sbFnCall.AppendFormat(CultureInfo.InvariantCulture, "target={0}, npts=npts, ntox=ntox,", td.TargetToxicityProbability);
             if (td.ExtraSafe)
             {
                 sbFnCall.Append("extrasafe=TRUE, ");
@@ -1060,7 +1061,7 @@ namespace BOIN_Calculations
             {
                 sbFnCall.Append("extrasafe=FALSE, ");
             }
-            sbFnCall.AppendFormat("offset={0},", td.Offset);
+            sbFnCall.AppendFormat(CultureInfo.InvariantCulture, "offset={0},", td.Offset);
             if (td.FindContours)
             {
                 sbFnCall.Append("MTD.contour=TRUE)");
@@ -1328,8 +1329,8 @@ namespace BOIN_Calculations
             sb.Append(Environment.NewLine);
             sb.Append(line);
             sb.Append(Environment.NewLine);
-            // The path shown is fixed text and does not follow _sWorkingDirectory.
-            sb.Append(@"Check file .\BOIN(PID-862)\RunRfromHere\RstandardOutput.txt for complete R output");
+            // The path shown is the working directory where RstandardOutput.txt is written.
+            sb.Append(@"Check file " + Path.Combine(_sWorkingDirectory, "RstandardOutput.txt") + " for complete R output");
 
             return sb.ToString();
         }
