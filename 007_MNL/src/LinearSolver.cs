@@ -181,7 +181,6 @@ namespace MNL
         // perform forward and back substitution
         protected void LU_Solve(Vector rhs, out Vector solution)
         {
-            solution = new Vector(rhs.Length);
             // local indices for convenience of inspection
             int k, ll;
 

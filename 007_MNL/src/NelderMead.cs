@@ -51,7 +51,7 @@ namespace MNL
                 }
                 else if (fReflected < values[n - 1])
                 {
-                    { simplex[n] = reflected; values[n] = fReflected; }
+                    simplex[n] = reflected; values[n] = fReflected;
                 }
                 else
                 {
@@ -62,7 +62,7 @@ namespace MNL
                     double fContracted = Evaluate(f, contracted);
                     if (fContracted < Math.Min(fReflected, values[n]))
                     {
-                        { simplex[n] = contracted; values[n] = fContracted; }
+                        simplex[n] = contracted; values[n] = fContracted;
                     }
                     else
                     {
