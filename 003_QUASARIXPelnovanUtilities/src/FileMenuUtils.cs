@@ -123,8 +123,13 @@ namespace QUASARIX.Pelnovan.Utilities
                         else
                         {
                             // Any saver result other than Yes, including a cancel, is reported as
-                            // No.
+                            // No; a failure the saver described goes to the host.
                             dlgRetVal = DialogResult.No;
+                            if (sbError.Length > 0)
+                            {
+                                Frm.LogEvent(sbError.ToString(), "Error");
+                                Frm.SendMessage(sbError);
+                            }
                         }
                     }
 
@@ -178,8 +183,14 @@ namespace QUASARIX.Pelnovan.Utilities
                     }
                     else
                     {
-                        // Cancel or failure in the saver is reported as No.
+                        // Cancel or failure in the saver is reported as No; a failure the saver
+                        // described goes to the host.
                         dlgRetVal = DialogResult.No;
+                        if (sbError.Length > 0)
+                        {
+                            Frm.LogEvent(sbError.ToString(), "Error");
+                            Frm.SendMessage(sbError);
+                        }
                     }
                 }
                 //if there was any error building the data to write to disk.
@@ -209,11 +220,9 @@ namespace QUASARIX.Pelnovan.Utilities
             {
                 //load the default data
                 dlgRetVal = FileOpen_AndRead(boOpenDefaultFile: true);
-                //Note the new default filename. This will trigger a Save As when file save is called.
-                Frm.InputFilenameIs_NewDefaultUnsaved = DialogResult.Yes == dlgRetVal;
             }
-            // Loads the embedded default data and marks it unsaved only when that load gives Yes,
-            // so the next Save asks for a name.
+            // Loads the default data; FileOpen_AndRead marks it unsaved only when the load succeeds,
+            // so the next Save asks for a name, and a cancelled or failed New keeps the flag.
             return dlgRetVal;
         }
 
@@ -281,13 +290,8 @@ namespace QUASARIX.Pelnovan.Utilities
                         {
                             return DialogResult.Cancel;
                         }
-                        //IF: Everything worked out, then...
-                        if ((sbError.Length == 0) && fileReadSuccess)
-                        {
-                            //the data was acually read in
-                            Frm.InputFilenameIs_NewDefaultUnsaved = false;
-                        }
-                        else if (boFilePath)
+                        //IF: the read failed, then...
+                        if ((sbError.Length > 0) && boFilePath)
                         {
                             //restore the original file name
                             _fileSaveDialog.FullFileName = strOldFileName;
@@ -295,11 +299,9 @@ namespace QUASARIX.Pelnovan.Utilities
                     }
                     else
                     {   //Open Default file
-                        // The default data comes from the embedded stream and is marked unsaved,
-                        // so Save later asks for a name.
+                        // The default data comes from the embedded stream and is marked unsaved
+                        // once it is loaded, so Save later asks for a name.
                         _fileSaveDialog.ReadDefaultFile(sbOutput, sbError);
-
-                        Frm.InputFilenameIs_NewDefaultUnsaved = true;
                     }
 
                     //if file read without error, then...

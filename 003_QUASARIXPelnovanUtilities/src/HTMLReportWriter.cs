@@ -300,7 +300,7 @@ namespace QUASARIX.Pelnovan.Utilities
                 sbHTML.Append("\n\t<tr>                                                    ");
                 // The white "0" fills the corner cell so it keeps its height and borders while
                 // appearing blank.
-                sbHTML.Append("\n\t\t<td style = \"border-top-style:solid; border-width:thin; border-color:black\"><span style = \"color:white\">0</td>");
+                sbHTML.Append("\n\t\t<td style = \"border-top-style:solid; border-width:thin; border-color:black\"><span style = \"color:white\">0</span></td>");
                 sbHTML.Append("\n\t\t<td align=\"center\" colspan = " + numCols.ToString() + " style = \"border-bottom-style:solid; border-top-style:solid; border-width:thin; border-color:black\"><b>" + sColHeaders[0] + "</b></td>");
                 for (int i = 0; i < sSummaryHeaders.Length; i++)
                 {
@@ -309,7 +309,7 @@ namespace QUASARIX.Pelnovan.Utilities
                 sbHTML.Append("\n\t</tr>");
 
                 sbHTML.Append("\n\t<tr>                                                    ");
-                sbHTML.Append("\n\t\t<td style = \"border-bottom-style:solid; border-width:thin; border-color:black\"><span style = \"color:white\">0</td>");
+                sbHTML.Append("\n\t\t<td style = \"border-bottom-style:solid; border-width:thin; border-color:black\"><span style = \"color:white\">0</span></td>");
                 for (int i = 1; i < sColHeaders.Length; i++)
                 {
                     sbHTML.Append("\n\t\t<td  align=\"center\" style = \"border-bottom-style:solid; border-width:thin; border-color:black\"><b>" + sColHeaders[i] + "</b></td>");

@@ -48,7 +48,7 @@ namespace MNL
             if (x >= a + 1.0)
                 return MathNet.Numerics.SpecialFunctions.GammaLowerRegularized(a, x);
             double term = 1.0, sum = 1.0;
-            for (int n = 1; n < 1000 && term > sum * 1e-17; n++)
+            for (int n = 1; term > sum * 1e-17; n++)
             {
                 term *= x / (a + n);
                 sum += term;

@@ -85,6 +85,10 @@ namespace Tests.Conductor
                 var d = Decide(td, "00NNN", "10NNN", "20NYN", "20NNY");
                 Is(S.tdsSTOP_TRIALCOMPLETE, 2, 0, d, "The MTD is dose combination (3,1)");
                 Assert.Equal(5, d.Cohort);
+                // At 0.85 level 2 (3/6, Pr(p > 0.3) = 0.874) is eliminated, so the MTD is level 1
+                td.MaximumSampleSize = 9;
+                td.EliminateDoseThreshold = 0.85;
+                Is(S.tdsSTOP_TRIALCOMPLETE, 0, 0, Decide(td, "00NNN", "10NNY", "10NYY"), "The MTD is dose combination (1,1)");
             }
             finally
             {
@@ -127,6 +131,7 @@ namespace Tests.Conductor
             // At the maximum sample size the lowest dose is eliminated, so R names no dose
             string output = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), _name, "RunRfromHere", "RstandardOutput.txt");
             Is(S.tdsERROR, -1, -1, Decide(td, "00YYY", "00YNN", "10NNN", "20NNN"), "Check file " + output);
+            Assert.Contains("no dose is selected as the MTD", File.ReadAllText(output));
         }
     }
 }

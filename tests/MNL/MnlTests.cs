@@ -34,7 +34,7 @@ namespace Tests.MNL
         }
 
         // Small shapes (BOIN's Beta(0.05, ...), ParameterSolver's halved gamma shapes) have
-        // tiny lower quantiles that must keep their relative accuracy.
+        // tiny lower quantiles that must keep their relative accuracy; large gamma shapes their CDF.
         [Fact]
         public void SmallShapeQuantilesKeepRelativeAccuracy()
         {
@@ -44,6 +44,9 @@ namespace Tests.MNL
             var gamma = new GammaDistribution(0.01, 1);
             Assert.Equal(0.100570652850038, gamma.CDF(1e-100), 12);
             Assert.Equal(1.0, gamma.CDFInverse(0.1) / 5.66073814706218e-101, 9);
+            // large shapes need many series terms below a + 1
+            Assert.Equal(0.499158952695424, new GammaDistribution(1e5, 1).CDF(99999), 8);
+            Assert.Equal(0.499734038380736, new GammaDistribution(1e6, 1).CDF(999999), 8);
         }
 
         // M2: each family fitted to a mean and variance reproduces them.

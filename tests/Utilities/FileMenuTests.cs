@@ -44,9 +44,10 @@ namespace Tests.Utilities
         public void PostSaveUpdate_OrErrorPresentation(string strNameOfFileSavedTo, StringBuilder sbError) => SavedTo = strNameOfFileSavedTo;
         public DateTimeOffset DataLastSavedTime { get; set; }
         public bool IsCurrentDialogValidated() => true;
-        public DialogResult PromptUser_AndSaveData_IfYes(string sSuffix) => DialogResult.No;
+        public DialogResult PromptAnswer = DialogResult.No;
+        public DialogResult PromptUser_AndSaveData_IfYes(string sSuffix) => PromptAnswer;
         public bool IsViewReadyForUse { get; set; }
-        public bool IsDirty => false;
+        public bool IsDirty { get; set; }
         public string InputFileName { get; set; } = "Untitled.txt";
         public bool InputFilenameIs_NewDefaultUnsaved { get; set; }
         public string SuggestedNewFilename { get; set; } = "NewDesign.txt";
@@ -122,7 +123,7 @@ namespace Tests.Utilities
         }
 
         [Fact]
-        public void FileSave_WritesTheCurrentName_DataErrorsAbort_LockedFilesAreNotSaved_BusyDoesNothing()
+        public void FileSave_WritesTheCurrentName_DataErrorsAbort_LockedFilesAreReported_BusyDoesNothing()
         {
             var host = new HostForm();
             var menu = new FileMenuUtils(host);
@@ -140,21 +141,48 @@ namespace Tests.Utilities
             Assert.Equal("Dose 3 is not a number.", Assert.Single(host.Messages));
             host.DataError = null;
 
-            var saver = new FileSaverLoader(file, null, "Trial Designer", "TrialDesigner", "Trial Designer 1.0", "NewDesign.txt", new List<string> { host.HomePath });
-            var sbError = new StringBuilder();
             using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None))
-            {
                 Assert.Equal(DialogResult.No, menu.FileSave());
-                Assert.Equal(DialogResult.Abort, saver.FileSave("x", sbError));
-            }
-            Assert.Contains("Appears to be being used by another application.", sbError.ToString());
-            Assert.Contains("could not be identified", sbError.ToString());
+            Assert.Contains("Appears to be being used by another application.", host.Messages[1]);
+            Assert.Contains("could not be identified", host.Messages[1]);
 
             host.Busy = true;
             Assert.Equal(DialogResult.None, menu.FileNew());
             Assert.Equal(DialogResult.None, menu.FileOpen_AndRead(strFileName: file));
             Assert.Equal(DialogResult.None, menu.FileSave());
             Assert.Equal(DialogResult.None, menu.FileSaveAs());
+        }
+
+        [Fact]
+        public void AFailedOpenOrACancelledNew_KeepsTheNewUnsavedFlag_SoSaveAsksForAName()
+        {
+            var host = new HostForm { SuggestedNewFilename = "New_" + Guid.NewGuid().ToString("N") + ".txt" };
+            var menu = new FileMenuUtils(host);
+            Assert.Equal(DialogResult.Yes, menu.FileNew());
+            string suggested = host.InputFileName;
+
+            Assert.Equal(DialogResult.Abort, menu.FileOpen_AndRead(strFileName: host.Write("bad.txt", "no settings here")));
+            Assert.True(host.InputFilenameIs_NewDefaultUnsaved);
+            host.IsDirty = true;
+            host.PromptAnswer = DialogResult.Cancel;
+            Assert.Equal(DialogResult.Cancel, menu.FileNew());
+            Assert.True(host.InputFilenameIs_NewDefaultUnsaved);
+
+            // The Save dialog is cancelled as soon as it shows.
+            string title = null;
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form f in new System.Collections.ArrayList(Application.OpenForms))
+                        if (f.Text.StartsWith("Save data file as")) { title = f.Text; f.DialogResult = DialogResult.Cancel; }
+                };
+                timer.Start();
+                host.Contents = "<settings>2</settings>|";
+                Assert.Equal(DialogResult.No, menu.FileSave());
+            }
+            Assert.NotNull(title);
+            Assert.False(File.Exists(suggested));
         }
     }
 }

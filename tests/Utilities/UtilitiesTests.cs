@@ -42,6 +42,10 @@ namespace Tests.Utilities
             HTMLReportWriter.OpenTable(ref table);
             HTMLReportWriter.OutputTableBodyWithColHeaders(new[] { "Dose", "P(tox)" }, new[] { "", ":F2" }, new double[,] { { 1, 0.125 }, { 2, double.MaxValue } }, ref table);
             HTMLReportWriter.CloseTable(ref table);
+            HTMLReportWriter.OpenTable(ref table);
+            HTMLReportWriter.OutputTableWithSummary("Selection (%)", new[] { "Scenario 1" }, new[] { "Dose", "1", "2" }, new[] { "" }, new double[,] { { 40, 60 } },
+                new[] { "Early stop" }, new[] { ":F1" }, new[] { "" }, new[] { 0.0 }, ref table);
+            HTMLReportWriter.CloseTable(ref table);
 
             var page = new StringBuilder();
             HTMLReportWriter.OutputHTMLStyleHeader(ref page);
@@ -52,7 +56,7 @@ namespace Tests.Utilities
             HTMLReportWriter.EndHTML(ref page);
             string html = page.ToString();
 
-            foreach (string tag in new[] { "div", "table", "tr", "ul", "li", "body", "html" })
+            foreach (string tag in new[] { "div", "table", "tr", "td", "span", "ul", "li", "body", "html" })
                 Assert.Equal(Regex.Matches(html, "<" + tag + "[ >]").Count, Regex.Matches(html, "</" + tag + ">").Count);
             Assert.Contains(">0.13</td>", html.Replace(',', '.'));
             Assert.Contains(">---</td>", html);

@@ -1061,7 +1061,7 @@ namespace BOIN_Calculations
             {
                 sbFnCall.Append("extrasafe=FALSE, ");
             }
-            sbFnCall.AppendFormat(CultureInfo.InvariantCulture, "offset={0},", td.Offset);
+            sbFnCall.AppendFormat(CultureInfo.InvariantCulture, "offset={0}, cutoff.eli={1},", td.Offset, td.EliminateDoseThreshold);
             if (td.FindContours)
             {
                 sbFnCall.Append("MTD.contour=TRUE)");
@@ -1119,6 +1119,7 @@ namespace BOIN_Calculations
 
             // Read the console output
             _sProcessOutput = pSummary.StandardOutput.ReadToEnd();
+            File.WriteAllText(Path.Combine(_sWorkingDirectory, "RstandardOutput.txt"), _sProcessOutput);
 
             // The R output would be like "Terminate the trial because the lowest dose is too toxic","0.5","0.28","c(1,5)","c(1,5)","c(1,5)"/, and "The MTD are(1,2)"/"c(1,2)"
 
