@@ -37,13 +37,7 @@ namespace MNL
 
         public void SetParameters(double[] parameters)
         {
-            if (parameters.Length != 2)
-            {
-                string msg = string.Format(
-                    "SetParameters takes 2 arguments. Called with {0} arguments.",
-                    parameters.Length);
-                throw new ArgumentException(msg);
-            }
+            DistributionParameters.CheckTwoParameters(parameters);
             SetParameters(parameters[0], parameters[1]);
         }
 
