@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using BOIN;
 using BOIN_Calculations;
 using QUASARIX.Pelnovan.Utilities;
@@ -119,6 +120,26 @@ namespace Tests.Conductor
             Is(S.tdsSTOP_TRIALCOMPLETE, 0, 1, d, "exhausting");
             Assert.Contains("The MTD contour includes dose combinations (1,2) (2,1) (3,1)", d.ExtraInfo);
             Is(S.tdsSTOP_EARLY_CONVERGED, 0, 1, Decide(td, "00NNN", "01NNY", "10YYY"), "no more subtrials");
+        }
+
+        [Fact]
+        public void ROutputPastThePipeBuffer_IsReadWithoutHanging()
+        {
+            // R prints each of its lines 2000 times, over the 64 KB a pipe holds
+            string r = Path.Combine(_app, "R");
+            File.AppendAllText(Path.Combine(r, "select.mtd.comb.R"), "f <- select.mtd.comb; select.mtd.comb <- function(...) for (i in 1:2000) f(...)\n");
+            File.AppendAllText(Path.Combine(r, "next.comb2_for_winApp.R"), "g <- next.comb2_for_winAPP; next.comb2_for_winAPP <- function(...) for (i in 1:2000) g(...)\n");
+            var td = Design(3, 3);
+            DiscreteTreatmentDecision Within(params string[] cohorts)
+            {
+                var t = Task.Run(() => Decide(td, cohorts));
+                Assert.True(t.Wait(60000), "GetDecision still waits for R");
+                return t.Result;
+            }
+            Is(S.tdsSTOP_TRIALCOMPLETE, 1, 1, Within("00NNN", "10NNN", "11NYN", "11NNY"), "(2,2)");
+            td.FindContours = true;
+            td.MaximumSampleSizeForSubTrials = new[] { 6, 3, 3 };
+            Is(S.tdsGO, 0, 1, Within("00NNN"), "(1,2)");
         }
 
         [Fact]

@@ -829,10 +829,12 @@ namespace BOIN_Calculations
 
             // Run the process for the process
             pSummary.Start();
-            // stderr is read asynchronously so that R cannot block on a full error pipe while this
-            // thread waits for exit.
+            // stderr is read asynchronously and stdout to its end before waiting, so that R cannot
+            // block on a full pipe while this thread waits for exit.
             pSummary.BeginErrorReadLine();
+            StringReader srOutput = new StringReader(pSummary.StandardOutput.ReadToEnd());
             pSummary.WaitForExit();
+            pSummary.Close();
 
             if (_linesStandardError.Count != 0)
             {
@@ -845,7 +847,7 @@ namespace BOIN_Calculations
 
             // Save decision to external file (for debugging convenience)
             StreamWriter sw2 = File.CreateText(Path.Combine(_sWorkingDirectory, "RstandardOutput.txt"));
-            while ((sOutputLine = pSummary.StandardOutput.ReadLine()) != null)
+            while ((sOutputLine = srOutput.ReadLine()) != null)
             {
                 sw2.WriteLine(sOutputLine);
                 outcomes.Add(sOutputLine);
@@ -1110,15 +1112,16 @@ namespace BOIN_Calculations
             // Run the process for the process
             pSummary.Start();
             pSummary.BeginErrorReadLine();
+            // Read the console output before waiting, so that R cannot block on a full pipe
+            _sProcessOutput = pSummary.StandardOutput.ReadToEnd();
             pSummary.WaitForExit();
+            pSummary.Close();
 
             if (_linesStandardError.Count != 0)
             {
                 throw new Exception(String.Join(Environment.NewLine, _linesStandardError));
             }
 
-            // Read the console output
-            _sProcessOutput = pSummary.StandardOutput.ReadToEnd();
             File.WriteAllText(Path.Combine(_sWorkingDirectory, "RstandardOutput.txt"), _sProcessOutput);
 
             // The R output would be like "Terminate the trial because the lowest dose is too toxic","0.5","0.28","c(1,5)","c(1,5)","c(1,5)"/, and "The MTD are(1,2)"/"c(1,2)"
@@ -1168,7 +1171,7 @@ namespace BOIN_Calculations
 
             // Function call
             StringBuilder sbFnCall = new StringBuilder("select.mtd(");
-            sbFnCall.AppendFormat("target={0}, npts=npts, ntox=ntox,", td.TargetToxicityProbability);
+            sbFnCall.AppendFormat(CultureInfo.InvariantCulture, "target={0}, npts=npts, ntox=ntox,", td.TargetToxicityProbability);
             if (td.ExtraSafe)
             {
                 sbFnCall.Append("extrasafe=TRUE, ");
@@ -1177,7 +1180,7 @@ namespace BOIN_Calculations
             {
                 sbFnCall.Append("extrasafe=FALSE, ");
             }
-            sbFnCall.AppendFormat("offset={0},", td.Offset);
+            sbFnCall.AppendFormat(CultureInfo.InvariantCulture, "offset={0},", td.Offset);
 
 
             // Create terms for Outcomes and Toxicities
@@ -1217,7 +1220,10 @@ namespace BOIN_Calculations
             // Run the process for the process
             pSummary.Start();
             pSummary.BeginErrorReadLine();
+            // stdout is read to its end before waiting, so that R cannot block on a full pipe
+            StringReader srOutput = new StringReader(pSummary.StandardOutput.ReadToEnd());
             pSummary.WaitForExit();
+            pSummary.Close();
 
             if (_linesStandardError.Count != 0)
             {
@@ -1230,7 +1236,7 @@ namespace BOIN_Calculations
 
             // Save decision to external file (for debugging convenience)
             StreamWriter sw2 = File.CreateText(Path.Combine(_sWorkingDirectory, "RstandardOutput.txt"));
-            while ((sOutputLine = pSummary.StandardOutput.ReadLine()) != null)
+            while ((sOutputLine = srOutput.ReadLine()) != null)
             {
                 sw2.WriteLine(sOutputLine);
                 lstProcessOutput.Add(sOutputLine);
@@ -1257,10 +1263,11 @@ namespace BOIN_Calculations
             int MTD_line=0;
             for (int cnt = 0; cnt < lstProcessOutput.Count; cnt++)
             {
+                CharTR = lstProcessOutput[cnt];
                 if (CharTR.Contains("MTD"))
                 {
                     String[] split_CharTR = CharTR.Split(split_Char, StringSplitOptions.RemoveEmptyEntries);
-                    Int32.TryParse(split_CharTR[split_CharTR.Length], out iMTD);
+                    Int32.TryParse(split_CharTR[split_CharTR.Length - 1], out iMTD);
                 }
                 else if (CharTR.Contains("Level"))
                 {
@@ -1272,22 +1279,22 @@ namespace BOIN_Calculations
             for (int cnt = 0; cnt < td.NumberOfDoses_DrugA; cnt++)
             {
                 String[] sCharEach = lstProcessOutput[MTD_line+cnt].Split(split_CharEach, StringSplitOptions.RemoveEmptyEntries);
-                if(!double.TryParse(sCharEach[1],out v))
+                if(!double.TryParse(sCharEach[1], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                 {
                     throw new Exception(DisplayErrorMessage("Could not parse string"+sCharEach[1]+"to double"));
                 }
                 s.PostEstimate[cnt]= v; //posterior prob
-                if (!double.TryParse(sCharEach[2], out v))
+                if (!double.TryParse(sCharEach[2], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                 {
                     throw new Exception(DisplayErrorMessage("Could not parse string" + sCharEach[2] + "to double"));
                 }
                 s.Quantile_025[cnt] = v; //posterior 2.5%
-                if (!double.TryParse(sCharEach[3], out v))
+                if (!double.TryParse(sCharEach[3], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                 {
                     throw new Exception(DisplayErrorMessage("Could not parse string" + sCharEach[3] + "to double"));
                 }
                 s.Quantile_975[cnt] = v; //posterior 97.5%
-                if (!double.TryParse(sCharEach[4], out v))
+                if (!double.TryParse(sCharEach[4], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                 {
                     throw new Exception(DisplayErrorMessage("Could not parse string" + sCharEach[4] + "to double"));
                 }
