@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Serialization;
 using BOIN;
 using QUASARIX.Pelnovan.Utilities;
@@ -13,7 +15,8 @@ namespace Tests.Quasarix
 {
     public class QuasarixTests
     {
-        // Q1; the flowchart's non-ASCII text must survive (SetData once encoded ASCII).
+        // Q1; the flowchart's non-ASCII text must survive (SetData once encoded ASCII), and a patient's
+        // dates with their time of day when saved under one date culture and loaded under another.
         [Fact]
         public void SimDataSurvivesXmlRoundTrip()
         {
@@ -24,15 +27,24 @@ namespace Tests.Quasarix
             var combo = new Scenario { Name = "combo" };
             combo.SetTrueProbabilities(new[,] { { 0.05, 0.1, 0.2 }, { 0.1, 0.3, 0.5 } });
             sim.Scenarios.Add(combo);
-            sim.Patients.Add(new Patient { PID = 3, DoseIndexA = 1, DoseIndexB = 2, OutcomeCode = ThreeStateLogical.tslYES });
+            sim.Patients.Add(new Patient { PID = 3, DoseIndexA = 1, DoseIndexB = 2, OutcomeCode = ThreeStateLogical.tslYES,
+                EntryDate = new DateTime(2024, 3, 5, 14, 30, 0), UpdatedDate = new DateTime(2024, 3, 20, 9, 15, 0) });
             sim.SetTrialData(new[,] { { 3, 3, 0 }, { 0, 1, 0 } });
             sim.Flowchart = new GenericFileEntity { FileName = "flow.txt", FileType = GenericFileEntity.FileTypes.eText };
             sim.Flowchart.SetData(new List<string> { "step 1", "10 µg/kg" });
 
             var ser = new XmlSerializer(typeof(SimData));
             var text = new StringWriter();
-            ser.Serialize(text, sim);
-            var back = (SimData)ser.Deserialize(new StringReader(text.ToString()));
+            var culture = Thread.CurrentThread.CurrentCulture;
+            SimData back;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                ser.Serialize(text, sim);
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                back = (SimData)ser.Deserialize(new StringReader(text.ToString()));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
 
             Assert.Equal(7u, back.Seed);
             Assert.Equal(500, back.NumberOfSimulations);
@@ -46,6 +58,7 @@ namespace Tests.Quasarix
             var p = back.Patients.Single();
             Assert.Equal(new[] { 3, 1, 2 }, new[] { p.PID, p.DoseIndexA, p.DoseIndexB });
             Assert.Equal("toxicity", p.OutcomeDescription);
+            Assert.Equal(new[] { new DateTime(2024, 3, 5, 14, 30, 0), new DateTime(2024, 3, 20, 9, 15, 0) }, new[] { p.EntryDate, p.UpdatedDate });
             Assert.Equal("flow.txt", back.Flowchart.FileName);
             Assert.Equal(new[] { "step 1", "10 µg/kg" }, back.Flowchart.TextData);
         }

@@ -91,6 +91,7 @@ namespace BOIN
 
             this._totalTextFiles = 0;
             this._totalImageFiles = 0;
+            this._totalLogFiles = 0;
 
             ProcessDirectory(RootDirectory, dtRunDate, boRecurseIntoSubfolders);
         }

@@ -12,15 +12,15 @@ namespace BOIN
 
         private int _iRowsPerScenario = 0;
         /// <summary>
-        /// When this is 0 it falls back to the array length, which means one probability per row,
-        /// and the result is cached. A null array throws.
+        /// When this is 0 it falls back to the current array length, which means one probability per
+        /// row. A null array throws.
         /// </summary>
         public int RowsPerScenario
         {
             get {
                 if (_iRowsPerScenario == 0)
                     {
-                        _iRowsPerScenario = TrueProbabilities.Length;
+                        return TrueProbabilities.Length;
                     }
                     return this._iRowsPerScenario;
                 }

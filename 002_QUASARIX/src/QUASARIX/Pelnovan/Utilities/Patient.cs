@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
 
@@ -163,23 +164,23 @@ namespace QUASARIX.Pelnovan.Utilities
         }//Method:OutcomeDescriptionFromOutcomeCode
 
         /// <summary>
-        /// The date is stored as short-date text in the user's culture and parsed back with
-        /// Convert.ToDateTime, so a file read under another culture can fail or swap day and month.
+        /// The date and time are stored as invariant round-trip text ("o"), so a file reads the same
+        /// under any culture; text that is not in that form (older files) is read with Convert.ToDateTime.
         /// </summary>
         public string DateEntered
         {
             get
             {
-                return m_dtEntryDate.ToShortDateString();
+                return m_dtEntryDate.ToString("o", CultureInfo.InvariantCulture);
             }
             set
             {
-                m_dtEntryDate = Convert.ToDateTime(value);
+                m_dtEntryDate = DateTime.TryParseExact(value, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime dt) ? dt : Convert.ToDateTime(value);
             }
         }
 
         /// <summary>
-        /// The XML form goes through DateEntered, so time of day is lost on a save and reload.
+        /// The XML form goes through DateEntered, which keeps the time of day.
         /// </summary>
         [XmlIgnore]
         public DateTime EntryDate
@@ -192,11 +193,11 @@ namespace QUASARIX.Pelnovan.Utilities
         {
             get
             {
-                return m_dtUpdatedDate.ToShortDateString();
+                return m_dtUpdatedDate.ToString("o", CultureInfo.InvariantCulture);
             }
             set
             {
-                m_dtUpdatedDate = Convert.ToDateTime(value);
+                m_dtUpdatedDate = DateTime.TryParseExact(value, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime dt) ? dt : Convert.ToDateTime(value);
             }
         }//Property:DateUpdated
 
