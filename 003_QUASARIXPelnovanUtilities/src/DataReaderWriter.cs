@@ -75,7 +75,9 @@ namespace QUASARIX.Pelnovan.Utilities
 				// dropped once the default is read.
 				if ((boFirstReadFailed || (myStrmRead == null)) && (strmDefaultDataStream != null))
 				{
-					//Fall through to usage of default data, from its start and left open for the next read
+					//Fall through to usage of default data, from its start and left open for the next read;
+					//a file opened but not read is closed first
+					if (myStrmRead != null) myStrmRead.Close();
 					strmDefaultDataStream.Position = 0;
 					myStrmRead = new StreamReader(strmDefaultDataStream, Encoding.UTF8, true, 1024, leaveOpen: true);
 					ReadInputFile_FromStreamReader(myStrmRead, sbFileContents, out sbReadErrors);

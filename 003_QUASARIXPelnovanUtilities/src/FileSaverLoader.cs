@@ -212,6 +212,7 @@ namespace QUASARIX.Pelnovan.Utilities
 			// Callers test for Yes, so OK is mapped to Yes. On Cancel, sLocalFullFileName keeps
 			// its input value.
 			dlgResult = (dlgResult == DialogResult.OK) ? DialogResult.Yes : dlgResult;   // We used to use either "OK" or "Yes"
+			saveFileDialog.Dispose();
 
 			return dlgResult;  
 		}
@@ -295,6 +296,7 @@ namespace QUASARIX.Pelnovan.Utilities
 			while (boIsBadPath && dlgResult != System.Windows.Forms.DialogResult.Cancel);
 
 			dlgResult = (dlgResult == DialogResult.OK) ? DialogResult.Yes : dlgResult;   // We used to use either "OK" or "Yes"
+			openFileDialog.Dispose();
 
 			return dlgResult;  
 			  

@@ -48,8 +48,12 @@ namespace QUASARIX.Pelnovan.Utilities
         {
             string sOutput = "";
             string sErrors = "";
-            if (PelnovanEvent.TryOpenExisting(EventName, out _ewh, ref sErrors))
+            EventWaitHandle ewh;
+            if (PelnovanEvent.TryOpenExisting(EventName, out ewh, ref sErrors))
             {
+                // The handle held before is released; a failed open keeps it.
+                CloseEventHandle();
+                _ewh = ewh;
                 if (_ewh.Set())
                 {
                     sOutput = System.String.Format("OK, the signal worked (Set worked), for the event named ({0}).", EventName);

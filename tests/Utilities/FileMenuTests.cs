@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using QUASARIX.Pelnovan.Utilities;
@@ -15,7 +16,7 @@ namespace Tests.Utilities
         public string DataFilesPath { get; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fm_" + Guid.NewGuid().ToString("N"))).FullName;
         public string DefaultFileName { get; set; } = "Default.txt";
         public string DefaultDataStreamPath { get; set; } = "Tests.Utilities.DefaultDesign.txt";
-        public string HomePath => "/no/such/home";
+        public string HomePath { get; set; } = "/no/such/home";
         public string SoftwareName() => "Trial Designer";
         public string SoftwareNameShort() => "TrialDesigner";
         public string SoftwareName_ShortForMsgBox() => "Trial Designer 1.0";
@@ -67,6 +68,68 @@ namespace Tests.Utilities
 
     public class FileMenuTests
     {
+        // Answers each Open or Save dialog in turn: a path is typed and accepted, null cancels.
+        // Message boxes are closed; their number is returned.
+        static int Answering(Action act, params string[] answers)
+        {
+            var queue = new Queue<string>(answers);
+            int boxes = 0;
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form f in new System.Collections.ArrayList(Application.OpenForms))
+                    {
+                        if (!f.Visible) continue;
+                        if (f.GetType().Name.Contains("MessageBox")) { boxes++; f.DialogResult = DialogResult.OK; }
+                        else if (f.Text.StartsWith("Open file") || f.Text.StartsWith("Save data file as"))
+                        {
+                            string answer = queue.Count > 0 ? queue.Dequeue() : null;
+                            if (answer == null) { f.DialogResult = DialogResult.Cancel; continue; }
+                            f.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = answer;
+                            f.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+                        }
+                    }
+                };
+                timer.Start();
+                act();
+            }
+            return boxes;
+        }
+
+        [Fact]
+        public void TheDialogs_RefuseForbiddenFolders_ACancelledOrFailedOpenKeepsWhatWasLoaded()
+        {
+            var host = new HostForm();
+            host.HomePath = Directory.CreateDirectory(Path.Combine(host.DataFilesPath, "home")).FullName;
+            var menu = new FileMenuUtils(host);
+            DialogResult result = DialogResult.None;
+            Assert.Equal(DialogResult.Yes, menu.FileNew());
+
+            Answering(() => result = menu.FileOpen_AndRead(), (string)null);
+            Assert.Equal(DialogResult.Cancel, result);
+            Assert.True(host.InputFilenameIs_NewDefaultUnsaved);
+            Assert.Empty(host.Mru);
+
+            string good = host.Write("good.html", "<settings>1</settings>|");
+            Assert.Equal(DialogResult.Yes, menu.FileOpen_AndRead(strFileName: good));
+            string forbidden = host.Write(Path.Combine("home", "f.html"), "<settings>f</settings>|");
+            Assert.Equal(1, Answering(() => result = menu.FileOpen_AndRead(), forbidden, null));
+            Assert.Equal("<settings>1</settings>", host.Xml);
+            Answering(() => result = menu.FileOpen_AndRead(), host.Write("bad.html", "no settings here"));
+            Assert.Equal(DialogResult.Abort, result);
+            // Save still writes to the file last opened.
+            host.Contents = "<settings>2</settings>|";
+            Assert.Equal(DialogResult.Yes, menu.FileSave());
+            Assert.Equal(host.Contents, File.ReadAllText(good));
+            Assert.Equal(new[] { good }, host.Mru);
+
+            string saveInHome = Path.Combine(host.HomePath, "new.html");
+            Assert.Equal(1, Answering(() => result = menu.FileSaveAs(), saveInHome, null));
+            Assert.Equal(DialogResult.No, result);
+            Assert.False(File.Exists(saveInHome));
+        }
+
         [Fact]
         public void FileNew_LoadsTheDefaultFile_ThenTheHostsEmbeddedDefaultEveryTime()
         {
