@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -101,7 +102,7 @@ namespace MNL
             for (int i = 0; i < m_size; i++)
             {
                 // AppendFormat treats the value text as a format string.
-                sb.AppendFormat(m_array[i].ToString(ifmt));
+                sb.AppendFormat(m_array[i].ToString(ifmt, CultureInfo.InvariantCulture));
                 if (i < (m_size - 1))
                 {
                     sb.Append(m_delimiter);
@@ -141,9 +142,9 @@ namespace MNL
                     // zero.
                     if (component.Length > 0)
                     {
-                        // double.Parse uses the current culture, so the decimal separator depends
-                        // on it.
-                        m_array[m_size] = double.Parse(component);
+                        // The invariant culture is used, so the decimal separator is always '.',
+                        // as ToString writes it, whatever the current culture.
+                        m_array[m_size] = double.Parse(component, CultureInfo.InvariantCulture);
                         m_size++;
                     }
                 }
@@ -344,8 +345,8 @@ namespace MNL
         // v[10] = 5 // raises index out of bounds exception
         // v.Resize(15);
         // v[10] = 5; // ok
-        // If retainOldData is true and a new array is needed, the old entries are
-        // copied into it; otherwise the new array starts with zeros.
+        // If retainOldData is true the old entries are kept (copied into a new array when
+        // one is needed); otherwise every entry starts at zero.
         public void Resize(int newSize, bool retainOldData = true)
         {
             // store the old data in a buffer array.
@@ -353,8 +354,9 @@ namespace MNL
             // are immutably sized.
             if (newSize <= m_array.Length)
             {
-                // array doesn't need to be resized; entries grown back into are zeroed
-                for (int i = m_size; i < newSize; i++)
+                // array doesn't need to be resized; entries grown back into are zeroed, and
+                // all of them when the old data is not retained
+                for (int i = retainOldData ? m_size : 0; i < newSize; i++)
                     m_array[i] = 0;
                 m_size = newSize;
                 return;

@@ -126,7 +126,8 @@ namespace Tests.MNL
         }
 
         // M6: parse, arithmetic, norm, sort; enumeration stops at Length; entries grown back into
-        // after a shrink are zero, within capacity and in a new array.
+        // after a shrink are zero, within capacity and in a new array; without retainOldData
+        // every entry is zero, also within capacity.
         [Fact]
         public void VectorOperations()
         {
@@ -150,6 +151,9 @@ namespace Tests.MNL
             x.Resize(1);
             x.Resize(4);
             Assert.Equal("[-4, 0, 0, 0]", x.ToString());
+            Vector z = new Vector("[1, 2, 3]");
+            z.Resize(5, false);
+            Assert.Equal("[0, 0, 0, 0, 0]", z.ToString());
         }
 
         // Outside the support the log density is -infinity, as PDF is 0 there.
