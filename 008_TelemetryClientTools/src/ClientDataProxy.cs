@@ -63,7 +63,7 @@ namespace TelemetryClientTools
             }
             catch (Exception exe)
             {
-                sbAdditionalInfo.Append("\\n------------------------------------------------------");
+                sbAdditionalInfo.Append("\n------------------------------------------------------");
                 sbAdditionalInfo.Append("Caught: " + exe.ToString());
                 setArgs.Errors = sbAdditionalInfo.ToString();
             }
@@ -75,8 +75,10 @@ namespace TelemetryClientTools
                         (_oListener.State != CommunicationState.Faulted) &&
                         (_oListener.State == CommunicationState.Opened) )
                     {
-                        _oListener.Close();
+                        try { _oListener.Close(); }
+                        catch (Exception) { _oListener.Abort(); }
                     }
+                    else if (_oListener.State == CommunicationState.Faulted) _oListener.Abort();
                 }
 
                 RaiseActionCompletedEvent(setArgs);

@@ -121,7 +121,7 @@ namespace TelemetryClientTools
             }
             catch (Exception exe)
             {
-                string sMsg = "\\nCaught exception: \\n" + exe.ToString();
+                string sMsg = "\nCaught exception: \n" + exe.ToString();
 
                 TelemetryEventArgs rtnEventArgs = new TelemetryEventArgs();
                 rtnEventArgs.Successful = false;
@@ -198,7 +198,7 @@ namespace TelemetryClientTools
             }
             catch (Exception exe)
             {
-                string sMsg = "\\nCaught exception: \\n" + exe.ToString();
+                string sMsg = "\nCaught exception: \n" + exe.ToString();
 
                 TelemetryEventArgs rtnEventArgs = new TelemetryEventArgs();
                 rtnEventArgs.Successful     = false;

@@ -73,7 +73,7 @@ namespace TelemetryClientTools
             }
             catch (Exception exe)
             {
-                sbAdditionalInfo.Append("\\n------------------------------------------------------");
+                sbAdditionalInfo.Append("\n------------------------------------------------------");
                 sbAdditionalInfo.Append("Caught: " + exe.ToString());
                 setArgs.Errors = sbAdditionalInfo.ToString();
             }
@@ -81,14 +81,16 @@ namespace TelemetryClientTools
             {
                 if (_oClient != null)
                 {
-                    // Only an opened, unfaulted channel is closed; faulted or unopened ones are
-                    // left as they are.
+                    // An opened, unfaulted channel is closed (aborted if closing fails); a faulted
+                    // one is aborted; an unopened one is left as it is.
                     if (
                         (_oClient.State     != CommunicationState.Faulted) &&
                         (_oClient.State     == CommunicationState.Opened) )
                     {
-                        _oClient.Close();
+                        try { _oClient.Close(); }
+                        catch (Exception) { _oClient.Abort(); }
                     }
+                    else if (_oClient.State == CommunicationState.Faulted) _oClient.Abort();
                 }
 
                 RaiseLoggingCompletedEvent(setArgs);

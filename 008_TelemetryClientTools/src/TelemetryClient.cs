@@ -129,14 +129,14 @@ namespace TelemetryClientTools
                 myTask.Start();
 
                 //  ----------------------------------------------------------------------
-                //  Returns true if the task completed within the timeout provided.
+                //  Returns true if the task completed within the timeout provided; a wait of 0 does not wait and returns true.
                 //
                 //  !!! Check the wait's value, if -1, then the method waits indefinitely.
-                bRtn = myTask.Wait((msToWait < -1) ? -1 : msToWait);
+                bRtn = (msToWait == 0) || myTask.Wait((msToWait < -1) ? -1 : msToWait);
             }
             catch (Exception exe)
             {
-                string sMsg = "\\nCaught exception: \\n" + exe.ToString();
+                string sMsg = "\nCaught exception: \n" + exe.ToString();
 
                 TelemetryEventArgs rtnEventArgs = new TelemetryEventArgs();
                 rtnEventArgs.Successful = false;
@@ -190,15 +190,15 @@ namespace TelemetryClientTools
                     if (args == null) return;
                     bool bSuccess1                  = args.Successful;
 
-                    // Written on the worker thread and read below; only set if the call finished
-                    // within the wait.
+                    // Written on the worker thread; read below only if the call finished within
+                    // the wait.
                     rtnEventArgs = args;
                 },
                 iWaitTimeInMilliseconds
             );
             // Null means a timeout or a failure before the call, both reported with the common
             // message.
-            if (rtnEventArgs != null)
+            if (bSuccess && (rtnEventArgs != null))
             {
                 bool bSuccess1 = rtnEventArgs.Successful;
 
