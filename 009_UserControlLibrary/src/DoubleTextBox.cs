@@ -632,7 +632,7 @@ namespace UserControlLibrary
                 default:
                     // Any other key, the decimal separator key included, marks the following
                     // KeyPress for suppression. KeyPress then exempts the separator character
-                    // itself.
+                    // itself and control characters, such as Ctrl+C's copy.
                     m_boInvalidKeyHit = true;
                     break;
             } // end of switch
@@ -657,8 +657,9 @@ namespace UserControlLibrary
 
         private void m_txtBox_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // Only the first character of the culture's decimal separator is compared.
-            if (m_boInvalidKeyHit && (NumberFormatInfo.CurrentInfo.NumberDecimalSeparator[0] != e.KeyChar))
+            // Only the first character of the culture's decimal separator is compared. Control
+            // characters (Ctrl+C, Ctrl+V, Ctrl+X ...) pass, so the clipboard shortcuts work.
+            if (m_boInvalidKeyHit && !Char.IsControl( e.KeyChar ) && (NumberFormatInfo.CurrentInfo.NumberDecimalSeparator[0] != e.KeyChar))
             {
                 e.Handled = true;
             }
@@ -686,7 +687,8 @@ namespace UserControlLibrary
         private bool NudgeControlValue(NudgeDirection iDirection)
         {
             double d;
-            bool bIsNumber = Double.TryParse( m_txtBox.Text, System.Globalization.NumberStyles.Float, NumberFormatInfo.CurrentInfo, out d);
+            // Group separators are accepted, as in ContainsValidValue, so "1,250" is a number.
+            bool bIsNumber = Double.TryParse( m_txtBox.Text, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, NumberFormatInfo.CurrentInfo, out d);
             double dNewCtrlValue;
             if (!bIsNumber)
             {

@@ -195,13 +195,13 @@ namespace UserControlLibrary
 						// Scenarios are walked from last to first, so inserting rows never shifts
 						// the start of a scenario still to be visited. Adding newRows to the index
 						// follows the rows already inserted, so each new row extends the latest
-						// one. At least two rows per scenario are needed for preFinalRow.
+						// one. A scenario of one row has no preFinalRow.
 						GridRow finalRow = Rows[RowsPerScenario * iRow + newRows - 1];
-						GridRow preFinalRow = Rows[RowsPerScenario * iRow + newRows - 2];
+						GridRow preFinalRow = (RowsPerScenario + newRows > 1) ? Rows[RowsPerScenario * iRow + newRows - 2] : null;
 						row.Dose = finalRow.Dose + 1;
 						// The last step is extended, capped at 0.99. For example, 0.5 then 0.6
-						// gives 0.7.
-						double dRunningTotal = (finalRow.Probability) + (finalRow.Probability - preFinalRow.Probability);
+						// gives 0.7. After a single row the step is 0.10.
+						double dRunningTotal = (finalRow.Probability) + ((preFinalRow == null) ? 0.10 : finalRow.Probability - preFinalRow.Probability);
 						if (dRunningTotal > 0.99)
 						{
 							dRunningTotal = 0.99;

@@ -20,7 +20,10 @@ namespace UserControlLibrary
         {
             set
             {
+                // The 0–1 clamp moves with the table, so it applies to the host's new data.
+                if (_dtScenariosDataTable != null) _dtScenariosDataTable.ColumnChanging -= _dtScenariosDataTable_ColumnChanging;
                 _dtScenariosDataTable = value;
+                if (value != null) value.ColumnChanging += _dtScenariosDataTable_ColumnChanging;
             }
 
             get
@@ -238,7 +241,8 @@ namespace UserControlLibrary
 
                         //extrapolate new points
                         DataRow dr1 = this.GridData.Rows[(this.RowsPerScenario * iScen) + i - 1];//底
-                        DataRow dr2 = this.GridData.Rows[(this.RowsPerScenario * iScen) + i - 2];//底
+                        // A scenario of one row has no earlier row to extrapolate from.
+                        DataRow dr2 = (this.RowsPerScenario + i > 1) ? this.GridData.Rows[(this.RowsPerScenario * iScen) + i - 2] : null;//底
                         // Unboxing to uint only works if column 1 stores uint values. Any other
                         // type throws.
                         nwRow[1] = (uint)dr1[1] + 1;
@@ -246,9 +250,9 @@ namespace UserControlLibrary
                         for (int iCol = 2; iCol < this.GridData.Columns.Count; iCol++)
                         {
                             // Linear extrapolation, 2*last - previous. Rows of 0.3 and 0.4 give
-                            // 0.5. The result is capped at 0.99 and rounded to two places. Each
-                            // scenario needs at least two rows.
-                            double extrapPi = (double)dr1[iCol] + (double)dr1[iCol] - (double)dr2[iCol];
+                            // 0.5. The result is capped at 0.99 and rounded to two places. After a
+                            // single row the fixed step of 0.10 is used, as for doses of B.
+                            double extrapPi = (dr2 == null) ? (double)dr1[iCol] + 0.10 : (double)dr1[iCol] + (double)dr1[iCol] - (double)dr2[iCol];
                             if (extrapPi > 0.99)
                             {
                                 extrapPi = 0.99;
@@ -389,7 +393,8 @@ namespace UserControlLibrary
         {
             if (UserIsChangingData == true)
             {
-                if (e.Column.ColumnName.Equals("Scenario Name") == false)
+                // Column 1 holds the dose number, which is not a probability.
+                if (e.Column.ColumnName.Equals("Scenario Name") == false && e.Column.Ordinal != 1)
                 {
                     double newVal = Convert.ToDouble(e.ProposedValue);
 

@@ -62,6 +62,15 @@ namespace Tests.Controls
             Assert.Equal(50.0, hostValue);
             Raise(inner, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, -120));
             Assert.Equal(49.0, box.Value);
+
+            // Ctrl+C and Ctrl+V reach the TextBox; a letter does not.
+            foreach (var (key, ch, suppressed) in new[] { (Keys.Control | Keys.C, '\x03', false), (Keys.Control | Keys.V, '\x16', false), (Keys.A, 'a', true) })
+            {
+                Raise(inner, "OnKeyDown", new KeyEventArgs(key));
+                var press = new KeyPressEventArgs(ch);
+                Raise(inner, "OnKeyPress", press);
+                Assert.Equal(suppressed, press.Handled);
+            }
             form.Close();
         }
 
@@ -77,6 +86,7 @@ namespace Tests.Controls
                 ("150", down, 0.0, 100.0, true, 100.0),   // down from above Max: Max
                 ("0.5", down, 0.0, 100.0, true, 0.0),     // down past Min: Min
                 ("-5", up, 0.0, 100.0, false, 1.0),       // up from below an exclusive Min: Min + Increment
+                ("1,250", up, 0.0, 10000.0, true, 1251.0), // group separators: still a number
                 ("1-2", down, 10.0, 100.0, true, 10.0) }) // not a number: Min, whatever the key
             {
                 box.Minimum = min;

@@ -69,6 +69,29 @@ namespace Tests.Controls
         }
 
         [Fact]
+        public void Grids_OneRowPerScenarioGrowsAndTheHostsOwnTableIsClamped()
+        {
+            DataTable host = HostTable().GridData.Clone();
+            var gt = new GridTable { RowsPerScenario = 1, GridData = host };
+            gt.SetupDefaultScenarios(new double[,] { { 0.1, 0.2 }, { 0.3, 0.4 } });
+            // A single row steps by 0.10, each scenario from its own row.
+            gt.AdjustNumDosesAInScenarios(3);
+            Assert.Equal(new object[] { "", 2u, 0.2, 0.3 }, Row(gt, 1));
+            Assert.Equal(new object[] { "", 3u, 0.3, 0.4 }, Row(gt, 2));
+            Assert.Equal(new object[] { "", 3u, 0.5, 0.6 }, Row(gt, 5));
+            host.Rows[0][2] = 1.5;
+            Assert.Equal(1.0, (double)host.Rows[0][2]);
+
+            var gl = new GridList { RowsPerScenario = 1 };
+            gl.AddNewRow();
+            gl.AddNewRow();
+            gl.Rows[1].Probability = 0.3;
+            gl.AdjustNumDosesInScenarios(3);
+            Assert.Equal(new[] { 0.7, 0.8, 0.9, 0.3, 0.4, 0.5 }, gl.Rows.Select(r => r.Probability));
+            Assert.Equal(new[] { 1, 2, 3, 1, 2, 3 }, gl.Rows.Select(r => r.Dose));
+        }
+
+        [Fact]
         public void GridList_ScenarioOperations()
         {
             var gl = new GridList { RowsPerScenario = 3 };
