@@ -14,7 +14,7 @@ using S = QUASARIX.Pelnovan.Utilities.TreatmentDecisionStatus;
 namespace Tests.Conductor
 {
     // B4: GetDecision runs R through an application folder laid out as the README shows:
-    // <AppHome>/R holds the application's R scripts (001_BOIN/R) and bin/i386/Rscript.exe (stubs/R).
+    // <AppHome>/R holds the application's R scripts (BOIN/R) and bin/i386/Rscript.exe (stubs/R).
     // The conductor sets BOINsimulation's static boundaries, so it shares the BOIN tests' collection.
     [Collection("BOIN static state")]
     public class TrialConductorTests : IDisposable
@@ -27,7 +27,7 @@ namespace Tests.Conductor
             string repo = Repo(), r = Path.Combine(_app, "R");
             Directory.CreateDirectory(Path.Combine(r, "bin", "i386"));
             File.Copy(Path.Combine(repo, "stubs", "R", "bin", "i386", "Rscript.exe"), Path.Combine(r, "bin", "i386", "Rscript.exe"));
-            foreach (string f in Directory.GetFiles(Path.Combine(repo, "001_BOIN", "R"), "*.R"))
+            foreach (string f in Directory.GetFiles(Path.Combine(repo, "BOIN", "R"), "*.R"))
                 File.Copy(f, Path.Combine(r, Path.GetFileName(f)));
         }
 
