@@ -12,8 +12,8 @@ namespace PelnovanEvent
             if (args.Length > 0)
             {
                 EventSource = args[0];
-                QUASARIX.Pelnovan.Utilities.PelnovanEvent eventBuilder = new QUASARIX.Pelnovan.Utilities.PelnovanEvent(EventSource);
-                string result = eventBuilder.Signal();
+                QUASARIX.Pelnovan.Utilities.PelnovanEvent pelnovanEvent = new QUASARIX.Pelnovan.Utilities.PelnovanEvent(EventSource);
+                string result = pelnovanEvent.Signal();
                 // The leading newlines separate the result from any output written during
                 // Signal().
                 Console.WriteLine($"\n\nResults from event.Signal(): {result}\n");
