@@ -192,7 +192,7 @@ namespace QUASARIX.Pelnovan.Utilities
             int numCols = idxEnd - idxBegin;
 
             // make a 85% total 
-            double dWidthSize = System.Math.Round(85.0 / (double)numCols, 2);
+            double dWidthSize = System.Math.Round(85.0 / numCols, 2);
 
             // prepare default string for column format
             StringBuilder sbColFormat = new StringBuilder();
