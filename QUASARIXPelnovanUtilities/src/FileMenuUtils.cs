@@ -52,14 +52,14 @@ namespace QUASARIX.Pelnovan.Utilities
             string sUserPath = Frm.DataFilesPath;
             string sInputFileFullPath = System.IO.Path.Combine(sUserPath, Frm.InputFileName);
             string strDefaultSaveFileFullPath = System.IO.Path.Combine(sUserPath, Frm.DefaultFileName);
-            List<string> sFileFilters = new List<string>() { Frm.HomePath };
+            List<string> lstDontSaveHere_Directories = new List<string>() { Frm.HomePath };
             _fileSaveDialog = new FileSaverLoader(sInputFileFullPath,
                                                       strDefaultSaveFileFullPath,
                                                       Frm.SoftwareName(),
                                                       Frm.SoftwareNameShort(),
                                                       Frm.SoftwareName_ShortForMsgBox(),
                                                       Frm.SuggestedNewFilename,
-                                                      sFileFilters);
+                                                      lstDontSaveHere_Directories);
 
             Frm.LogEvent("Attempting to Construct Default InputData Stream from Embedded Resource", "Information");
 

@@ -461,8 +461,8 @@ namespace QUASARIX.Pelnovan.Utilities
 			string sDocuments = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
 			// See if we're on WindowsTerminalServices.  If so, there may be a local shared mount we can show the user
-			string sTerminalServicesRootDir = Environment.GetEnvironmentVariable("SessionName");
-			if (!String.IsNullOrEmpty(sTerminalServicesRootDir) && sTerminalServicesRootDir.ToLower().Contains("rdp-"))
+			string sSessionName = Environment.GetEnvironmentVariable("SessionName");
+			if (!String.IsNullOrEmpty(sSessionName) && sSessionName.ToLower().Contains("rdp-"))
 			{
 				string sTSClientMount = Path.Combine(@"\\tsclient", sDocuments.Replace(@":", ""));
 				if (System.IO.Directory.Exists(sTSClientMount))

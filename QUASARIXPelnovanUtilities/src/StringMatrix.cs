@@ -167,7 +167,7 @@ namespace QUASARIX.Pelnovan.Utilities
 		/// 
 		public override string ToString()
 		{
-			string sTemp = "";
+			string sFormat = "";
 			StringBuilder sb = new StringBuilder();
 			for (int i = 0; i < m_Strings.Count; i++)
 			{
@@ -176,8 +176,8 @@ namespace QUASARIX.Pelnovan.Utilities
 				sb.Append("\n");
 				for (int j = 0; j < m_Strings[i].Count; j++)
 				{
-					sTemp = (j == 0) ? "{0}" : "  {0}";
-					sb.AppendFormat(sTemp, m_Strings[i][j]);
+					sFormat = (j == 0) ? "{0}" : "  {0}";
+					sb.AppendFormat(sFormat, m_Strings[i][j]);
 				}
 			}
 
