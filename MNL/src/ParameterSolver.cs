@@ -17,7 +17,7 @@ namespace MNL
         // This function is used to compute a distribution's parameters given the 
         // observed mean and variance
         public static void SolveForParametersGivenMeanAndVariance(
-            DistributionFamily flag,
+            DistributionFamily family,
             double targetMean,
             double targetVariance,
             out double parameter0,
@@ -32,7 +32,7 @@ namespace MNL
             }
 
             IContinuousDistribution dist;
-            switch (flag)
+            switch (family)
             {
                 case (DistributionFamily.BETA):
                     {
@@ -99,7 +99,7 @@ namespace MNL
         // This function is used to compute a distribution's parameters given two
         // observed quantiles.  x0 corresponds with p0 and x1 corresponds with p1
         public static void SolveForParametersGivenTwoQuantiles(
-            DistributionFamily flag,
+            DistributionFamily family,
             double x0,
             double p0,
             double x1,
@@ -114,7 +114,7 @@ namespace MNL
                 throw new ArgumentException("Quantiles must be strictly between 0 and 1.");
 
             IContinuousDistribution dist;
-            switch (flag)
+            switch (family)
             {
                 case (DistributionFamily.BETA):
                     {
