@@ -126,12 +126,12 @@ namespace MNL
                 // errors.
                 if (m_factoredMatrix[swapIndex, k] == 0.0)
                 {
-                    string msg = m_factoredMatrix.ToString(13);
+                    string matrixText = m_factoredMatrix.ToString(13);
                     string errMsg = string.Format(
                         "Factorization failed because of zero pivot at ({0}, {1}).\n{2}",
                         swapIndex,
                         k,
-                        msg);
+                        matrixText);
                     throw new ApplicationException(errMsg);
                 }
 
@@ -182,7 +182,7 @@ namespace MNL
         protected void LU_Solve(Vector rhs, out Vector solution)
         {
             // local indices for convenience of inspection
-            int k, ll;
+            int k, firstNonzeroRow;
 
             // leading zero entries of the right hand side are skipped during
             // forward substitution.
@@ -191,27 +191,27 @@ namespace MNL
             double temp = 0.0;
             // Work on a copy of rhs, so the caller's rhs is left unchanged.
             solution = new Vector(rhs);
-            ll = 0;
+            firstNonzeroRow = 0;
 
             for (k = 0; k < m_size; k++)
             {
-                int diagonalVal = m_index[k];
+                int swapIndex = m_index[k];
                 // Each swap is applied to the right-hand side in the same order it was made during
                 // factoring.
-                temp = solution[diagonalVal];
-                solution[diagonalVal] = solution[k];
+                temp = solution[swapIndex];
+                solution[swapIndex] = solution[k];
                 if (firstNonzeroB)
                 {
-                    // Sums start at ll, the first nonzero entry, since earlier entries contribute
-                    // zero.
-                    for (int i = ll; i <= k - 1; i++)
+                    // Sums start at firstNonzeroRow, the first nonzero entry, since earlier entries
+                    // contribute zero.
+                    for (int i = firstNonzeroRow; i <= k - 1; i++)
                     {
                         temp -= m_factoredMatrix[k, i] * solution[i];
                     }
                 }
                 else if (temp != 0)
                 {
-                    ll = k;
+                    firstNonzeroRow = k;
                     firstNonzeroB = true;
                 }
                 solution[k] = temp;
