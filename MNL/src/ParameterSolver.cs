@@ -329,7 +329,7 @@ namespace MNL
             // The search starts from shape parameters 3 and 3.
             double[] initialConditions = new double[] { 3.0, 3.0 };
 
-            double[] solution = new double[2];
+            double[] solution;
             NelderMead.Minimize(G, initialConditions, out solution);
             dist.SetParameters(solution);
         }
