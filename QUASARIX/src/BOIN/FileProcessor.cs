@@ -146,10 +146,10 @@ namespace BOIN
                     //2. If directory exists then loop through and process
                     if (saDirectoryEntries.Length > 0)
                     {
-                        foreach (string fileName in saDirectoryEntries)
+                        foreach (string directoryName in saDirectoryEntries)
                         {
                             //3. Recurse
-                            ProcessDirectory(fileName, dtRunDate, boRecurseIntoSubfolders);
+                            ProcessDirectory(directoryName, dtRunDate, boRecurseIntoSubfolders);
                         }
                     }
                 }
@@ -285,14 +285,14 @@ namespace BOIN
                         case GenericFileEntity.FileTypes.eOther:
                             {
                                 //1. create temporary lines collection
-                                List<String> lsImageLines = new List<string>();
+                                List<String> lsMessageLines = new List<string>();
                                 string line = "File extension is not known to the program.";
-                                lsImageLines.Add(line);
+                                lsMessageLines.Add(line);
 
                                 //2. instantiate the GenericFileEntity
                                 retFile = new GenericFileEntity();
                                 retFile.FileName = fInfo.Name;
-                                retFile.SetData(lsImageLines);
+                                retFile.SetData(lsMessageLines);
                                 retFile.FileType = GenericFileEntity.FileTypes.eOther; ;
                             }
                             break;
@@ -303,13 +303,13 @@ namespace BOIN
                 catch (Exception e)
                 {
                     //1. Instantiate the GenericFileEntity without data, and set the file name!
-                    List<String> lsImageLines = new List<string>();
+                    List<String> lsMessageLines = new List<string>();
                     String strErrLine = e.Message;
-                    lsImageLines.Add(strErrLine);
+                    lsMessageLines.Add(strErrLine);
 
                     retFile = new GenericFileEntity();
                     retFile.FileName = fInfo.Name;
-                    retFile.SetData(lsImageLines);
+                    retFile.SetData(lsMessageLines);
                     retFile.FileType = GenericFileEntity.FileTypes.eOther;
                 }//catch
             }
