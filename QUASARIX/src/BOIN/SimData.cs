@@ -33,11 +33,11 @@ namespace BOIN
             // give a 2x3 matrix.
             int colCount = TrueProbabilities.Length / RowsPerScenario;
             double[,] ret = new double[RowsPerScenario, colCount];
-            for(int scenarios = 0; scenarios < RowsPerScenario; scenarios++)
+            for(int row = 0; row < RowsPerScenario; row++)
             {
-                for(int doses = 0; doses < colCount; doses++)
+                for(int col = 0; col < colCount; col++)
                 {    
-                    ret[scenarios, doses] = TrueProbabilities[scenarios * colCount + doses];
+                    ret[row, col] = TrueProbabilities[row * colCount + col];
                 }
             }
             return ret;
@@ -53,11 +53,11 @@ namespace BOIN
             RowsPerScenario = mProbs.GetLength(0);
             double[] ret = new double[RowsPerScenario * colCount];
 
-            for (int scenarios = 0; scenarios < RowsPerScenario; scenarios++)
+            for (int row = 0; row < RowsPerScenario; row++)
             {
-                for (int doses = 0; doses < colCount; doses++)
+                for (int col = 0; col < colCount; col++)
                 {
-                    ret[scenarios * colCount + doses] = mProbs[scenarios, doses];
+                    ret[row * colCount + col] = mProbs[row, col];
                 }
             }
             TrueProbabilities = ret;
