@@ -195,7 +195,6 @@ namespace BOIN
             {
                 //3. Instantiate
                 FileInfo fInfo = new FileInfo(filePath);
-                string strFileName = fInfo.Name;
                 string extension = fInfo.Extension.ToLower();
 
                 #region remove . from extension

@@ -69,13 +69,11 @@ namespace BOIN
             // A null or empty array is ignored, so the earlier data is kept.
             set
             {
-                string[] reloadData = value;
-
                 //1. check
-                if (reloadData != null && reloadData.Length > 0)
+                if (value != null && value.Length > 0)
                 {
                     List<String> textData = new List<string>();
-                    textData.AddRange(reloadData);
+                    textData.AddRange(value);
 
                     this.SetData(textData);
                 }

@@ -152,7 +152,7 @@ namespace QUASARIX.Pelnovan.Utilities
         /// </summary>
         public static string OutcomeDescriptionFromOutcomeCode(ThreeStateLogical outCode)
         {
-            string ret = (from item in ToxicityOutcomes
+            return (from item in ToxicityOutcomes
                           where item.OutcomeCode == outCode
                           select item.OutcomeDescription).Count() > 0
                           ? (from item in ToxicityOutcomes
@@ -160,7 +160,6 @@ namespace QUASARIX.Pelnovan.Utilities
                              select item.OutcomeDescription).First()
                          : "No description found for Outcome Code: (" +
                                    System.Enum.GetName(typeof(ThreeStateLogical), outCode) + ")";
-            return ret;
         }//Method:OutcomeDescriptionFromOutcomeCode
 
         /// <summary>
