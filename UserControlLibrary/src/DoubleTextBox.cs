@@ -598,8 +598,8 @@ namespace UserControlLibrary
                     break;
                 case (int)Keys.NumPad9:
                     break;
-                // Keys.E equals the character code of 'E', so this lets an exponent be typed.
-                case 'E':
+                // Lets an exponent be typed.
+                case (int)Keys.E:
                     break;
                 case (int)Keys.D0:
                     break;
