@@ -371,7 +371,7 @@ namespace UserControlLibrary
             }
             set
             {
-                this.Value = Convert.ToDouble( value );
+                this.Value = value;
             }
         }
 
@@ -877,7 +877,7 @@ namespace UserControlLibrary
 
                     if (boContainsValidValue)
                     {
-                        m_dValue = Convert.ToDouble( m_txtBox.Text.ToString() );
+                        m_dValue = Convert.ToDouble( m_txtBox.Text );
                         OnDoubleTextValueChanged( System.EventArgs.Empty );
                     }
                 }
