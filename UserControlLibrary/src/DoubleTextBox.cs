@@ -851,8 +851,7 @@ namespace UserControlLibrary
                 string sTrimmedNullText = NullText.Trim();
                 // Blank text matches a blank NullText. Otherwise the trimmed strings must match
                 // exactly, case included.
-                bool bRet = ((1 > sTrimmedUserValue.Length) && (1 > sTrimmedNullText.Length)) || (sTrimmedUserValue.Equals( sTrimmedNullText ));
-                return bRet;
+                return ((1 > sTrimmedUserValue.Length) && (1 > sTrimmedNullText.Length)) || (sTrimmedUserValue.Equals( sTrimmedNullText ));
             }
         }
 

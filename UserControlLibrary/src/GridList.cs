@@ -99,8 +99,7 @@ namespace UserControlLibrary
 
 		public void AddDuplicateRow(int iCurrentPosition)
 		{
-			List<GridRow> selRows = new List<GridRow>();
-			selRows = Rows.GetRange(iCurrentPosition, RowsPerScenario);
+			List<GridRow> selRows = Rows.GetRange(iCurrentPosition, RowsPerScenario);
 			List<GridRow> newScenario = CopyScenario(selRows);
 
 			if (iCurrentPosition + RowsPerScenario < Rows.Count)
