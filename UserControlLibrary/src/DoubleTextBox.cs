@@ -351,8 +351,8 @@ namespace UserControlLibrary
                 double d;
                 // Numeric strings go through Value so they are shown with FormatStr, e.g. "2" with
                 // ".0000" becomes "2.0000". Anything else is stored raw and marked for re-parse.
-                bool b = Double.TryParse( value, System.Globalization.NumberStyles.Float, NumberFormatInfo.CurrentInfo, out d );
-                if (b)
+                bool bIsNumber = Double.TryParse( value, System.Globalization.NumberStyles.Float, NumberFormatInfo.CurrentInfo, out d );
+                if (bIsNumber)
                 {
                     this.Value = d;
                     return;
@@ -523,21 +523,21 @@ namespace UserControlLibrary
             m_txtBox.Focus(); // forces validation to occur
             if (e.Type != ScrollEventType.EndScroll)
             {
-                NudgeDirection enumEdgeType = NudgeDirection.eNone;
+                NudgeDirection enumDirection = NudgeDirection.eNone;
                 if (ScrollEventType.SmallDecrement == e.Type || ScrollEventType.LargeDecrement == e.Type)
                 {
                     // On a vertical scroll bar the decrement side is the upper arrow, so decrement
                     // events nudge the value up.
-                    enumEdgeType = NudgeDirection.eUp;
+                    enumDirection = NudgeDirection.eUp;
                 }
                 else if (ScrollEventType.SmallIncrement == e.Type || ScrollEventType.LargeIncrement == e.Type)
                 {
-                    enumEdgeType = NudgeDirection.eDown;
+                    enumDirection = NudgeDirection.eDown;
                 }
 
-                if (NudgeDirection.eNone != enumEdgeType)
+                if (NudgeDirection.eNone != enumDirection)
                 {
-                    NudgeControlValue( enumEdgeType );
+                    NudgeControlValue( enumDirection );
                 }
             }
 
@@ -953,9 +953,9 @@ namespace UserControlLibrary
             {
                 // Adds group separators to the bound values, e.g. "#,#.00" formats a Min of 1234.5
                 // as "1,234.50".
-                string sStr = "#,#" + m_sFormatStr;
-                sErrors = "ERROR: The value must be greater than " + (m_boUseInclusiveMin ? "or equal to " : "") + m_dMin.ToString( sStr, NumberFormatInfo.CurrentInfo ) +
-                          " and less than " + (m_boUseInclusiveMax ? "or equal to " : "") + m_dMax.ToString( sStr, NumberFormatInfo.CurrentInfo );
+                string sBoundFormatStr = "#,#" + m_sFormatStr;
+                sErrors = "ERROR: The value must be greater than " + (m_boUseInclusiveMin ? "or equal to " : "") + m_dMin.ToString( sBoundFormatStr, NumberFormatInfo.CurrentInfo ) +
+                          " and less than " + (m_boUseInclusiveMax ? "or equal to " : "") + m_dMax.ToString( sBoundFormatStr, NumberFormatInfo.CurrentInfo );
             }
 
             if (null != sErrors)

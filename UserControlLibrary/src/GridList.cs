@@ -184,7 +184,7 @@ namespace UserControlLibrary
 			{
 				int iNumNewRowsPerScenario = (numDoses - RowsPerScenario);
 				//Add the required amount of rows to the scenario
-				for (int iRow = iNumScenarios; iRow > 0; --iRow)
+				for (int iScenario = iNumScenarios; iScenario > 0; --iScenario)
 				{
 					//Iterate over the amount of new rows that are needed in each
 					for (int newRows = 0; newRows < iNumNewRowsPerScenario; ++newRows)
@@ -195,8 +195,8 @@ namespace UserControlLibrary
 						// the start of a scenario still to be visited. Adding newRows to the index
 						// follows the rows already inserted, so each new row extends the latest
 						// one. A scenario of one row has no preFinalRow.
-						GridRow finalRow = Rows[RowsPerScenario * iRow + newRows - 1];
-						GridRow preFinalRow = (RowsPerScenario + newRows > 1) ? Rows[RowsPerScenario * iRow + newRows - 2] : null;
+						GridRow finalRow = Rows[RowsPerScenario * iScenario + newRows - 1];
+						GridRow preFinalRow = (RowsPerScenario + newRows > 1) ? Rows[RowsPerScenario * iScenario + newRows - 2] : null;
 						row.Dose = finalRow.Dose + 1;
 						// The last step is extended, capped at 0.99. For example, 0.5 then 0.6
 						// gives 0.7. After a single row the step is 0.10.
@@ -206,7 +206,7 @@ namespace UserControlLibrary
 							dRunningTotal = 0.99;
 						}
 						row.Probability = Math.Round(dRunningTotal, 2);
-						int iInsertRow = iRow * RowsPerScenario + newRows;
+						int iInsertRow = iScenario * RowsPerScenario + newRows;
 						Rows.Insert(iInsertRow, row);
 					}
 				}
@@ -218,8 +218,8 @@ namespace UserControlLibrary
 				// earlier scenarios stay valid.
 				for (int iScenario = iNumScenarios; iScenario > 0; --iScenario)
 				{
-					int iRowToDeleteUpTo = iScenario * RowsPerScenario - iNumRowsToRemovePerScenario;
-					Rows.RemoveRange(iRowToDeleteUpTo, iNumRowsToRemovePerScenario);
+					int iFirstRowToDelete = iScenario * RowsPerScenario - iNumRowsToRemovePerScenario;
+					Rows.RemoveRange(iFirstRowToDelete, iNumRowsToRemovePerScenario);
 				}
 			}
 

@@ -276,11 +276,11 @@ namespace UserControlLibrary
                 {
                     // Removes the last remPerPeriod rows of each scenario. The same index is
                     // reused because later rows move up after each removal.
-                    int ii = (iScen * this.RowsPerScenario) - remPerPeriod;
+                    int iFirstRowToRemove = (iScen * this.RowsPerScenario) - remPerPeriod;
 
                     for (int i = 0; i < remPerPeriod; i++)
                     {
-                        this.GridData.Rows.RemoveAt(ii);
+                        this.GridData.Rows.RemoveAt(iFirstRowToRemove);
                     }
                 }
             }
