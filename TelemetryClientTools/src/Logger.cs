@@ -21,7 +21,7 @@ namespace TelemetryClientTools
         private string VersionInfo { get; set; }
 
         private string _sProjectVersionNumber;
-        private ChannelFactory<ITelemetryListenerChannel> _factory2 = null;
+        private ChannelFactory<ITelemetryListenerChannel> _factory = null;
         private string _sWebServiceFactoryCreationError;
 
         //  Action/Action<T> are explicitly intended for delegates that represent void methods.
@@ -63,24 +63,24 @@ namespace TelemetryClientTools
                 binding.Name = "BasicHttpBinding_ITelemetryListener";
 
                 //  Create a ChannelFactory.
-                _factory2 = new ChannelFactory<ITelemetryListenerChannel>(binding, urlToTry);
+                _factory = new ChannelFactory<ITelemetryListenerChannel>(binding, urlToTry);
 
                 // The project GUID and version string travel as message-level user name and
                 // password credentials.
-                _factory2.Credentials.UserName.UserName = sProjectGUID;
-                _factory2.Credentials.UserName.Password = sProjectVersion;
+                _factory.Credentials.UserName.UserName = sProjectGUID;
+                _factory.Credentials.UserName.Password = sProjectVersion;
 
 
                 // Replaced with the endpoint's normalized address, so it may differ in form from
                 // the configured string.
-                this.TelemetryURL = _factory2.Endpoint.Address.ToString();
+                this.TelemetryURL = _factory.Endpoint.Address.ToString();
 
             }
             catch (Exception exe)
             {
                 // Kept so later calls can report why no channel can be created.
                 _sWebServiceFactoryCreationError = exe.ToString();
-                _factory2 = null;
+                _factory = null;
             }
             finally
             {
@@ -165,10 +165,10 @@ namespace TelemetryClientTools
 
 
                 //  Create a channel.
-                if (_factory2 != null)
+                if (_factory != null)
                 {
                     // A new channel per call; the proxy closes it when done.
-                    oLoggerClient._oClient = _factory2.CreateChannel();
+                    oLoggerClient._oClient = _factory.CreateChannel();
                 }
                 else
                 {

@@ -19,7 +19,7 @@ namespace TelemetryClientTools
         private string VersionInfo { get; set; }
 
         private string _sProjectVersionNumber;
-        private ChannelFactory<ITelemetryListenerChannel> _factory2 = null;
+        private ChannelFactory<ITelemetryListenerChannel> _factory = null;
 
         private Spooler _spooler = null;
 
@@ -61,19 +61,19 @@ namespace TelemetryClientTools
                 binding.Name = "BasicHttpBinding_ITelemetryListener";
 
                 //  Create a ChannelFactory.
-                _factory2 = new ChannelFactory<ITelemetryListenerChannel>(binding, urlToTry);
+                _factory = new ChannelFactory<ITelemetryListenerChannel>(binding, urlToTry);
 
-                _factory2.Credentials.UserName.UserName = sProjectGUID;
-                _factory2.Credentials.UserName.Password = sProjectVersion;
+                _factory.Credentials.UserName.UserName = sProjectGUID;
+                _factory.Credentials.UserName.Password = sProjectVersion;
 
 
-                this.TelemetryURL = _factory2.Endpoint.Address.ToString();
+                this.TelemetryURL = _factory.Endpoint.Address.ToString();
 
             }
             catch (Exception exe)
             {
                 _sWebServiceFactoryCreationError = exe.ToString();
-                _factory2 = null;
+                _factory = null;
             }
             finally
             {
@@ -106,9 +106,9 @@ namespace TelemetryClientTools
 
 
                 //  Create a channel.
-                if (_factory2 != null)
+                if (_factory != null)
                 {
-                    oLoggerClient._oListener = _factory2.CreateChannel();
+                    oLoggerClient._oListener = _factory.CreateChannel();
                 }
                 else
                 {
