@@ -130,7 +130,7 @@ namespace TelemetryClientTools
 
                 // The handler is raised synchronously on the caller's thread for this failure
                 // path.
-                if (usersEventHandler != null) usersEventHandler(this, (TelemetryEventArgs)rtnEventArgs);
+                if (usersEventHandler != null) usersEventHandler(this, rtnEventArgs);
             }
             finally
             {
@@ -205,7 +205,7 @@ namespace TelemetryClientTools
                 rtnEventArgs.DataToBeLogged = ".... unknown...";
                 rtnEventArgs.Errors = sMsg;
 
-                if (usersEventHandler != null) usersEventHandler(this, (TelemetryEventArgs)rtnEventArgs);
+                if (usersEventHandler != null) usersEventHandler(this, rtnEventArgs);
             }
             finally
             {

@@ -143,7 +143,7 @@ namespace TelemetryClientTools
                 rtnEventArgs.DataToBeLogged = "";
                 rtnEventArgs.Errors = sMsg;
 
-                if (usersEventHandler != null) usersEventHandler(this, (TelemetryEventArgs)rtnEventArgs);
+                if (usersEventHandler != null) usersEventHandler(this, rtnEventArgs);
             }
             finally
             {
