@@ -194,7 +194,7 @@ namespace TelemetryClientTools
                 //  Returns true if the task completed within the timeout provided.
                 //
                 //  !!! Check the wait's value, if -1, then the method waits indefinitely.
-                bool bRtn = myTask.Wait((msToWait < -1) ? -1 : msToWait);
+                myTask.Wait((msToWait < -1) ? -1 : msToWait);
             }
             catch (Exception exe)
             {
@@ -252,8 +252,7 @@ namespace TelemetryClientTools
 
             //  WE WILL ALWAYS INCLUDE THE LOGGER VERSION HERE.
             oTData.Header.ExtraData = new Dictionary<string, string>();
-            string loggerVersion = this.VersionInfo; 
-            oTData.Header.ExtraData.Add("LoggerVersion", loggerVersion);
+            oTData.Header.ExtraData.Add("LoggerVersion", this.VersionInfo);
         }
 
 
@@ -267,7 +266,7 @@ namespace TelemetryClientTools
 
             //  Get Internal IP address.
             var strHostName = System.Net.Dns.GetHostName();
-            var ipEntry     = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName());
+            var ipEntry     = System.Net.Dns.GetHostEntry(strHostName);
             foreach (var ip in ipEntry.AddressList)
             {
                 if (ip.AddressFamily == AddressFamily.InterNetwork)

@@ -188,7 +188,6 @@ namespace TelemetryClientTools
                 {
                     TelemetryClientEventArgs args   = Args as TelemetryClientEventArgs;
                     if (args == null) return;
-                    bool bSuccess1                  = args.Successful;
 
                     // Written on the worker thread; read below only if the call finished within
                     // the wait.
