@@ -27,8 +27,8 @@ namespace TelemetryClientTools
         //  Action/Action<T> are explicitly intended for delegates that represent void methods.
         private Action<object> action = (object _loggerProxyWithData) =>
         {
-            LoggerProxy o = (LoggerProxy)_loggerProxyWithData;
-            o.SaveTelemetryData();
+            LoggerProxy oLoggerProxy = (LoggerProxy)_loggerProxyWithData;
+            oLoggerProxy.SaveTelemetryData();
         };
 
 

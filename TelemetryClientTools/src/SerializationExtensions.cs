@@ -30,9 +30,9 @@ namespace TelemetryClientTools
 
             using (var strWriter = new StringWriter())
             {
-                using (var tRdr = new XmlTextWriter(strWriter))
+                using (var tWtr = new XmlTextWriter(strWriter))
                 {
-                    serializer.WriteObject(tRdr, obj);
+                    serializer.WriteObject(tWtr, obj);
                     // Read inside the writer's using; the writer has flushed after WriteObject, so
                     // the text is complete.
                     return strWriter.ToString();

@@ -28,8 +28,8 @@ namespace TelemetryClientTools
         //  Action/Action<T> are explicitly intended for delegates that represent void methods.
         private Action<object> action = (object _dataProxy) =>
         {
-            ClientDataProxy o = (ClientDataProxy)_dataProxy;
-            o.GetLatestVersion();
+            ClientDataProxy oDataProxy = (ClientDataProxy)_dataProxy;
+            oDataProxy.GetLatestVersion();
         };
 
 
@@ -99,16 +99,16 @@ namespace TelemetryClientTools
 
             try
             {
-                var oLoggerClient   = new ClientDataProxy();
+                var oDataProxy      = new ClientDataProxy();
                 // The handler receives a TelemetryClientEventArgs from the worker thread.
-                oLoggerClient._actionCompleteHandler    += usersEventHandler;
-                oLoggerClient._versionID                = iVersionID;
+                oDataProxy._actionCompleteHandler       += usersEventHandler;
+                oDataProxy._versionID                   = iVersionID;
 
 
                 //  Create a channel.
                 if (_factory != null)
                 {
-                    oLoggerClient._oListener = _factory.CreateChannel();
+                    oDataProxy._oListener = _factory.CreateChannel();
                 }
                 else
                 {
@@ -122,7 +122,7 @@ namespace TelemetryClientTools
                 //  THE FIRST ARGUMENT of the Task constructor is the delegate/action.
                 //  SECOND ARGUMENT of the Task constructor is a ***OBJECT*** - the object MUST be cast back to its initial type for USE inside the delegate definition.
                 //
-                myTask = new System.Threading.Tasks.Task(this.action, oLoggerClient);
+                myTask = new System.Threading.Tasks.Task(this.action, oDataProxy);
 
                 //  ----------------------------------------------------------------------
                 //  Start the task.  AKA - Queues the task (bookkeeping).
