@@ -74,7 +74,7 @@ namespace TelemetryClientTools
                 {
                     try
                     {
-                        // If 'big', send in MaxCount batches.
+                        // If 'big', send in MaxEvents batches.
                         while (_spool.Count > this.MaxEvents)
                         {
                             _logger.LogEvent(_spool.GetRange(0, this.MaxEvents), usersEventHandler, msToWait);
