@@ -193,8 +193,8 @@ namespace TelemetryClientTools
                 //  ----------------------------------------------------------------------
                 //  Returns true if the task completed within the timeout provided.
                 //
-                //  !!! Check the wait's value, if -1, then the method waits indefinitely.
-                myTask.Wait((msToWait < -1) ? -1 : msToWait);
+                //  !!! Check the wait's value, if Timeout.Infinite (-1), then the method waits indefinitely.
+                myTask.Wait((msToWait < Timeout.Infinite) ? Timeout.Infinite : msToWait);
             }
             catch (Exception exe)
             {

@@ -131,8 +131,8 @@ namespace TelemetryClientTools
                 //  ----------------------------------------------------------------------
                 //  Returns true if the task completed within the timeout provided; a wait of 0 does not wait and returns true.
                 //
-                //  !!! Check the wait's value, if -1, then the method waits indefinitely.
-                bRtn = (msToWait == 0) || myTask.Wait((msToWait < -1) ? -1 : msToWait);
+                //  !!! Check the wait's value, if Timeout.Infinite (-1), then the method waits indefinitely.
+                bRtn = (msToWait == 0) || myTask.Wait((msToWait < System.Threading.Timeout.Infinite) ? System.Threading.Timeout.Infinite : msToWait);
             }
             catch (Exception exe)
             {
