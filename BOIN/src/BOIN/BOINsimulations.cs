@@ -156,7 +156,7 @@ namespace BOIN
                     // De-escalation must never need more DLTs than elimination, so the
                     // de-escalation entry is lowered to the elimination count when it exceeds it.
                     if (_mBoundaries[(int)eBoundaryTypes.eDe_escalate, i] > _mBoundaries[(int)eBoundaryTypes.eEliminate, i])
-                        _mBoundaries[(int)eBoundaryTypes.eDe_escalate, i] = _mBoundaries[3, i];
+                        _mBoundaries[(int)eBoundaryTypes.eDe_escalate, i] = _mBoundaries[(int)eBoundaryTypes.eEliminate, i];
                 }
                 
             }

@@ -377,9 +377,9 @@ namespace BOIN_Calculations
             // Boundary columns start at n = 1, so the column is n - 1; for example 3 patients at
             // the current dose read column 2. Row 1 holds the escalation limit and row 2 the
             // de-escalation limit.
-            sbOutput.AppendFormat("Dose escalation boundary: escalate if DLT <= {0}", _mBoundaries[1, _mOutcomeTallies[_iCurrDoseIdxA, _iCurrDoseIdxB] - 1]);// column is n - 1 because boundary starts at n = 1
+            sbOutput.AppendFormat("Dose escalation boundary: escalate if DLT <= {0}", _mBoundaries[(int)BOINsimulation.eBoundaryTypes.eEscalate, _mOutcomeTallies[_iCurrDoseIdxA, _iCurrDoseIdxB] - 1]);// column is n - 1 because boundary starts at n = 1
             sbOutput.Append(Environment.NewLine);
-            sbOutput.AppendFormat("Dose de-escalation boundary: de-escalate if DLT >= {0}", _mBoundaries[2, _mOutcomeTallies[_iCurrDoseIdxA, _iCurrDoseIdxB] - 1]);
+            sbOutput.AppendFormat("Dose de-escalation boundary: de-escalate if DLT >= {0}", _mBoundaries[(int)BOINsimulation.eBoundaryTypes.eDe_escalate, _mOutcomeTallies[_iCurrDoseIdxA, _iCurrDoseIdxB] - 1]);
 
             _decision.ExtraInfo += Environment.NewLine + Environment.NewLine + sbOutput.ToString();
         }
