@@ -401,7 +401,7 @@ namespace BOIN
             {
                 // Adding 0.05 to both Beta shapes keeps them positive when there are zero
                 // toxicities or zero non-toxicities.
-                beta.SetParameters((double)(ordNumToxicities[i]+0.05), (double)(ordNumPatients[i] - ordNumToxicities[i] + 0.05));
+                beta.SetParameters(ordNumToxicities[i]+0.05, ordNumPatients[i] - ordNumToxicities[i] + 0.05);
                 postValue[i] = 1.0 - beta.CDF(_dTarget);// 1-pbeta(target, shape1=numToxicities[i]+0.05, shape2=(numPatients[i]-numToxicities[i])+0.05)$value;
                 qL[i] = beta.CDFInverse(0.025); //qbeta(0.025, shape1=numToxicities[i]+0.05, shape2=(numPatients[i]-numToxicities[i])+0.05);
                 qU[i] = beta.CDFInverse(0.975); // qbeta(0.975, shape1=numToxicities[i]+0.05, shape2=(numPatients[i]-numToxicities[i])+0.05
@@ -486,8 +486,8 @@ namespace BOIN
             // For each dose, calculate the posterior mean toxicity rate and the inverse posterior variance
             for (int i = 0; i < n; i++)
             {
-                x[i] = (double)(ordNumToxicities[i] + 0.05) / (double)(ordNumPatients[i] + 0.1);
-                var = ((double)ordNumToxicities[i] + 0.05) * ((double)ordNumPatients[i] - (double)ordNumToxicities[i] + 0.05) / (((double)ordNumPatients[i] + 0.1) * ((double)ordNumPatients[i] + 0.1) * ((double)ordNumPatients[i] + 0.1 + 1));
+                x[i] = (ordNumToxicities[i] + 0.05) / (ordNumPatients[i] + 0.1);
+                var = (ordNumToxicities[i] + 0.05) * (ordNumPatients[i] - ordNumToxicities[i] + 0.05) / ((ordNumPatients[i] + 0.1) * (ordNumPatients[i] + 0.1) * (ordNumPatients[i] + 0.1 + 1));
                 postVar[i] = 1.0 / var;
             }
 
@@ -654,9 +654,9 @@ namespace BOIN
                 {
                     int ijIndex = numDoses*iscen + i;
                     _ScenarioSummary[ijIndex,0] = i + 1;//Dose level
-                    _ScenarioSummary[ijIndex,1] = ((double)numDosesSummary[i]) / (double)_numTrials  * 100; //Selection percentage of this dose level as the MTD
-                    _ScenarioSummary[ijIndex,2] =  (double)numPatientsSummary[i] / (double)_numTrials;      //Avg patients at each dose
-                    _ScenarioSummary[ijIndex,3] =  (double)numToxicitySummary[i] / (double)_numTrials;   //Avg # of toxicities at each dose
+                    _ScenarioSummary[ijIndex,1] = ((double)numDosesSummary[i]) / _numTrials  * 100; //Selection percentage of this dose level as the MTD
+                    _ScenarioSummary[ijIndex,2] =  (double)numPatientsSummary[i] / _numTrials;      //Avg patients at each dose
+                    _ScenarioSummary[ijIndex,3] =  (double)numToxicitySummary[i] / _numTrials;   //Avg # of toxicities at each dose
                 }
 
                 double total_toxicity = 0, total_numPatients = 0;
@@ -667,7 +667,7 @@ namespace BOIN
                 }
                 _ScenarioSummary[numDoses * iscen, 4] = total_numPatients;
                 _ScenarioSummary[numDoses * iscen, 5] = total_toxicity;
-                _ScenarioSummary[numDoses * iscen, 6] = (double)numEarlyStopFromToxicity/ (double)_numTrials * 100;
+                _ScenarioSummary[numDoses * iscen, 6] = (double)numEarlyStopFromToxicity/ _numTrials * 100;
                 _vPercentEarlyStopping[iscen] = _ScenarioSummary[numDoses * iscen, 6];
             }
         }
