@@ -391,7 +391,6 @@ namespace BOIN
             double[] qL = new double[n];
             double[] qU = new double[n];
             double[] postValue = new double[n];
-            double[] postValue2 = new double[n];
             double[] Prob = new double[n];
             double[] postVar = new double[n];
             double[] postVar2 = new double[n];
@@ -417,7 +416,7 @@ namespace BOIN
 
             // pava overwrites postValue and x in place, so both afterwards hold the monotone
             // values, not the raw ones.
-            postValue2 = pava(postValue, Prob);
+            postValue = pava(postValue, Prob);
             x = pava(x, postVar2);
 
             simResult.ProbOverdose = new double[numDoses];
@@ -437,7 +436,7 @@ namespace BOIN
 
             for (int i = 0; i < n; i++)
             {
-                simResult.ProbOverdose[ordDosages[i]] = postValue2[i];
+                simResult.ProbOverdose[ordDosages[i]] = postValue[i];
                 simResult.PostEstimate[ordDosages[i]] = x[i];
                 simResult.Quantile_025[ordDosages[i]] = qL[i];
                 simResult.Quantile_975[ordDosages[i]] = qU[i];
@@ -513,8 +512,7 @@ namespace BOIN
 
         public static string PrintMTDstatistics()
         {
-            string x = "";
-            return x;
+            return "";
         }
 
 

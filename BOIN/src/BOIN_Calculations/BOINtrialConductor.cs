@@ -152,9 +152,7 @@ namespace BOIN_Calculations
             // Now get the cohort for the last patient (not really needed)
             if (PatientList.Count >= 1)
             {
-                int iLastPatientCohort = PatientList[PatientList.Count - 1].Cohort;
-
-                iCurrentCohort = iLastPatientCohort;
+                iCurrentCohort = PatientList[PatientList.Count - 1].Cohort;
 
                 _iCurrDoseIdxA = PatientList[PatientList.Count - 1].DoseIndexA;
                 _iCurrDoseIdxB = PatientList[PatientList.Count - 1].DoseIndexB;
