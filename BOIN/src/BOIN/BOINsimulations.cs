@@ -269,55 +269,55 @@ namespace BOIN
             for (int i = 0; i < n; i++)
                 r[i] = i + 1;
 
-            bool[] bTrue = new bool[n];
+            bool[] bInBlock = new bool[n];
 
-            int y1, y2;
-            double tmp, tmp2, tmp3;
-            double[] a;
+            int iLabel1, iLabel2;
+            double dPooledMean, dWeightedSum, dSumOfWeights;
+            double[] diffs;
             while (true)
             {
-                a = diff(x);
+                diffs = diff(x);
                 int i = 0;
-                for (; i < a.Length; i++)
+                for (; i < diffs.Length; i++)
                 {
-                    if (a[i] < 0)
+                    if (diffs[i] < 0)
                         break;
                 }
-                if (i == a.Length)
+                if (i == diffs.Length)
                     break;
 
-                y1 = r[i];
-                y2 = r[i + 1];
+                iLabel1 = r[i];
+                iLabel2 = r[i + 1];
 
                 for (int j = 0; j < n; j++)
                 {
-                    if (y1 == r[j] || y2 == r[j])
-                        bTrue[j] = true;
+                    if (iLabel1 == r[j] || iLabel2 == r[j])
+                        bInBlock[j] = true;
                     else
-                        bTrue[j] = false;
+                        bInBlock[j] = false;
                 }
 
-                tmp2 = 0.0;
-                tmp3 = 0.0;
+                dWeightedSum = 0.0;
+                dSumOfWeights = 0.0;
 
                 for (int j = 0; j < n; j++)
                 {
-                    if (bTrue[j])
+                    if (bInBlock[j])
                     {
-                        tmp2 += x[j] * wt[j];
-                        tmp3 += wt[j];
+                        dWeightedSum += x[j] * wt[j];
+                        dSumOfWeights += wt[j];
                     }
                 }
 
 
                 // If the merged weights add to zero this gives NaN.
-                tmp = tmp2 / tmp3;
+                dPooledMean = dWeightedSum / dSumOfWeights;
                 for (int j = 0; j < n; j++)
                 {
-                    if (bTrue[j])
+                    if (bInBlock[j])
                     {
-                        x[j] = tmp;
-                        r[j] = y1;
+                        x[j] = dPooledMean;
+                        r[j] = iLabel1;
                     }
 
                 }
@@ -367,8 +367,8 @@ namespace BOIN
                 }
             }
 
-            MTDstats simResult = new MTDstats();
-            simResult.SelectedMTD = SelectMTD(numPatients, numToxicities, eliminatedDose);
+            MTDstats mtdStats = new MTDstats();
+            mtdStats.SelectedMTD = SelectMTD(numPatients, numToxicities, eliminatedDose);
             
             int[] ordNumPatients = new int[numDoses];
             int[] ordNumToxicities = new int[numDoses];
@@ -391,9 +391,9 @@ namespace BOIN
             double[] qL = new double[n];
             double[] qU = new double[n];
             double[] postValue = new double[n];
-            double[] Prob = new double[n];
+            double[] unitWeights = new double[n];
             double[] postVar = new double[n];
-            double[] postVar2 = new double[n];
+            double[] invPostVar = new double[n];
             double[] x = new double[n];
             BetaDistribution beta = new BetaDistribution(1.0, 1.0);
             for (int i = 0; i < n; i++)
@@ -404,45 +404,45 @@ namespace BOIN
                 postValue[i] = 1.0 - beta.CDF(_dTarget);// 1-pbeta(target, shape1=numToxicities[i]+0.05, shape2=(numPatients[i]-numToxicities[i])+0.05)$value;
                 qL[i] = beta.CDFInverse(0.025); //qbeta(0.025, shape1=numToxicities[i]+0.05, shape2=(numPatients[i]-numToxicities[i])+0.05);
                 qU[i] = beta.CDFInverse(0.975); // qbeta(0.975, shape1=numToxicities[i]+0.05, shape2=(numPatients[i]-numToxicities[i])+0.05
-                Prob[i] = 1;
+                unitWeights[i] = 1;
                 // Posterior mean (y+0.05)/(n+0.1); 1 DLT in 3 patients gives 1.05/3.1, about
                 // 0.339.
                 x[i] = (ordNumToxicities[i]+ 0.05)/(ordNumPatients[i]+0.1);
                 postVar[i] = (ordNumToxicities[i] + 0.05) * (ordNumPatients[i] - ordNumToxicities[i] + 0.05) / ( Math.Pow(ordNumPatients[i] + 0.1,2) * (ordNumPatients[i] + 0.1 + 1));
                 // Inverse posterior variance is the isotonic weight, so doses with more patients
                 // pull the pooled estimate harder.
-                postVar2[i] = (1.0) / (postVar[i]);
+                invPostVar[i] = (1.0) / (postVar[i]);
             }
 
             // pava overwrites postValue and x in place, so both afterwards hold the monotone
             // values, not the raw ones.
-            postValue = pava(postValue, Prob);
-            x = pava(x, postVar2);
+            postValue = pava(postValue, unitWeights);
+            x = pava(x, invPostVar);
 
-            simResult.ProbOverdose = new double[numDoses];
-            simResult.PostEstimate = new double[numDoses];
-            simResult.Quantile_025 = new double[numDoses];
-            simResult.Quantile_975 = new double[numDoses];
+            mtdStats.ProbOverdose = new double[numDoses];
+            mtdStats.PostEstimate = new double[numDoses];
+            mtdStats.Quantile_025 = new double[numDoses];
+            mtdStats.Quantile_975 = new double[numDoses];
 
             
             for (int i = 0; i < numDoses; i++)
             {
                 // Doses with no patients keep dNAdoubleFlag in every output array.
-                simResult.ProbOverdose[i] = dNAdoubleFlag;
-                simResult.PostEstimate[i] = dNAdoubleFlag;
-                simResult.Quantile_025[i] = dNAdoubleFlag;
-                simResult.Quantile_975[i] = dNAdoubleFlag;
+                mtdStats.ProbOverdose[i] = dNAdoubleFlag;
+                mtdStats.PostEstimate[i] = dNAdoubleFlag;
+                mtdStats.Quantile_025[i] = dNAdoubleFlag;
+                mtdStats.Quantile_975[i] = dNAdoubleFlag;
             }
 
             for (int i = 0; i < n; i++)
             {
-                simResult.ProbOverdose[ordDosages[i]] = postValue[i];
-                simResult.PostEstimate[ordDosages[i]] = x[i];
-                simResult.Quantile_025[ordDosages[i]] = qL[i];
-                simResult.Quantile_975[ordDosages[i]] = qU[i];
+                mtdStats.ProbOverdose[ordDosages[i]] = postValue[i];
+                mtdStats.PostEstimate[ordDosages[i]] = x[i];
+                mtdStats.Quantile_025[ordDosages[i]] = qL[i];
+                mtdStats.Quantile_975[ordDosages[i]] = qU[i];
             }
 
-            return simResult;
+            return mtdStats;
         }
 
         /// <summary>
@@ -480,34 +480,34 @@ namespace BOIN
             
             }
             double[] x = new double[n];
-            double var = 0;
-            double[] postVar = new double[n];
+            double postVar = 0;
+            double[] invPostVar = new double[n];
             // For each dose, calculate the posterior mean toxicity rate and the inverse posterior variance
             for (int i = 0; i < n; i++)
             {
                 x[i] = (ordNumToxicities[i] + 0.05) / (ordNumPatients[i] + 0.1);
-                var = (ordNumToxicities[i] + 0.05) * (ordNumPatients[i] - ordNumToxicities[i] + 0.05) / ((ordNumPatients[i] + 0.1) * (ordNumPatients[i] + 0.1) * (ordNumPatients[i] + 0.1 + 1));
-                postVar[i] = 1.0 / var;
+                postVar = (ordNumToxicities[i] + 0.05) * (ordNumPatients[i] - ordNumToxicities[i] + 0.05) / ((ordNumPatients[i] + 0.1) * (ordNumPatients[i] + 0.1) * (ordNumPatients[i] + 0.1 + 1));
+                invPostVar[i] = 1.0 / postVar;
             }
 
-            x = pava(x, postVar);
+            x = pava(x, invPostVar);
 
-            double RDose = 1e100;
-            int id = 0;
+            double dMinDistance = 1e100;
+            int iNearest = 0;
             for (int i = 0; i < x.Length; i++)
             {
                 // The growing offset makes estimates pooled by pava differ, so among equally close
                 // doses the first one stays selected instead of a later one.
                 x[i] = x[i] + (i + 1) * 1e-10;  // for Break ties
-                double tmp = Math.Abs(_dTarget - x[i]);
-                if (tmp < RDose)
+                double dDistance = Math.Abs(_dTarget - x[i]);
+                if (dDistance < dMinDistance)
                 {
-                    RDose = tmp;
-                    id = i;
+                    dMinDistance = dDistance;
+                    iNearest = i;
                 }
             }
             // Maps the compacted position back to the original dose index.
-            return dosage[id];
+            return dosage[iNearest];
         }
 
         public static string PrintMTDstatistics()
@@ -521,7 +521,7 @@ namespace BOIN
         // update numToxicitySummary, numPatientsSummary, numDosesSummary
         public static void Simulate()
         {
-            UniformDistribution uniforDistribution = new UniformDistribution(0.0, 1.0);
+            UniformDistribution uniformDistribution = new UniformDistribution(0.0, 1.0);
 
             // All scenarios are assumed to have the same number of doses as the first.
             int numDoses = _Scenarios[0].TrueProbabilities.Length;//Each scenario has a response distribution across a dose space: P1,P2,P3...
@@ -554,7 +554,7 @@ namespace BOIN
 
                 numEarlyStopFromToxicity = 0;
                 // For each simulated trial
-                for (int itrialND = 0; itrialND < _numTrials; itrialND++)//
+                for (int itrial = 0; itrial < _numTrials; itrial++)//
                 {
                     Array.Clear(numToxicities, 0, numDoses);
                     Array.Clear(numPatientsTreated, 0, numDoses);
@@ -568,11 +568,11 @@ namespace BOIN
                     {
                         // For each patient in the cohort
                         // Determine if the patient has a toxicity at the current dose
-                        double tt = 0;
-                        for (int remainder = 0; remainder < cohortSize; ++remainder)
+                        double dRandom = 0;
+                        for (int iPatient = 0; iPatient < cohortSize; ++iPatient)
                         {
-                            tt = uniforDistribution.RandomValue();
-                            if (tt <   _Scenarios[iscen].TrueProbabilities[selectedDoseIndex])
+                            dRandom = uniformDistribution.RandomValue();
+                            if (dRandom <   _Scenarios[iscen].TrueProbabilities[selectedDoseIndex])
                             {
                                 numToxicities[selectedDoseIndex]++;
                             }
