@@ -298,22 +298,22 @@ namespace BOIN_Calculations
             _numTotalPending = 0;
 
             // Structure for script
-            int iDefineddose;
-            int iDefinedDoseB;
+            int iDoseIdxA;
+            int iDoseIdxB;
             for (int cnt = 0; cnt < _patients.Count; cnt++)
             {
-                iDefineddose = _patients[cnt].DoseLevelA - 1;
-                iDefinedDoseB = _patients[cnt].DoseLevelB - 1;
+                iDoseIdxA = _patients[cnt].DoseLevelA - 1;
+                iDoseIdxB = _patients[cnt].DoseLevelB - 1;
                 // Every patient counts toward the outcome tally, pending ones included; a pending
                 // patient adds to npts but not to ntox.
-                _mOutcomeTallies[iDefineddose, iDefinedDoseB]++;
+                _mOutcomeTallies[iDoseIdxA, iDoseIdxB]++;
                 if (_patients[cnt].OutcomeCode == ThreeStateLogical.tslYES)
                 {
-                    _mToxicityTallies[iDefineddose, iDefinedDoseB]++;
+                    _mToxicityTallies[iDoseIdxA, iDoseIdxB]++;
                 }
                 else if (_patients[cnt].OutcomeCode == ThreeStateLogical.tslUNKNOWN)
                 {
-                    _mPendingTallies[iDefineddose, iDefinedDoseB]++;
+                    _mPendingTallies[iDoseIdxA, iDoseIdxB]++;
                     _numTotalPending++;
                 }
             }
@@ -841,37 +841,37 @@ namespace BOIN_Calculations
 
             // Read the console output and check each line to see if it is a terminating line
             string sOutputLine = string.Empty;
-            List<string> outcomes = new List<string>();
+            List<string> lstProcessOutput = new List<string>();
 
             // Save decision to external file (for debugging convenience)
-            StreamWriter sw2 = File.CreateText(Path.Combine(_sWorkingDirectory, "RstandardOutput.txt"));
+            StreamWriter swStandardOutput = File.CreateText(Path.Combine(_sWorkingDirectory, "RstandardOutput.txt"));
             while ((sOutputLine = srOutput.ReadLine()) != null)
             {
-                sw2.WriteLine(sOutputLine);
-                outcomes.Add(sOutputLine);
+                swStandardOutput.WriteLine(sOutputLine);
+                lstProcessOutput.Add(sOutputLine);
             }
-            sw2.Close();
+            swStandardOutput.Close();
 
             // The R output would be like "Terminate the trial because the lowest dose is too toxic","0.5","0.28","c(1,5)","c(1,5)","c(1,5)"/, and "The MTD are(1,2)"/"c(1,2)"
-            mDoseDecisions = new int[outcomes.Count, 2];
+            mDoseDecisions = new int[lstProcessOutput.Count, 2];
 
             int iTooToxicCount = 0;
             int iMTDContourStopsEarlyCount = 0;
 
-            for (int cnt = 0; cnt < outcomes.Count; cnt++)
+            for (int cnt = 0; cnt < lstProcessOutput.Count; cnt++)
             {
                 if (td.FindContours)
                 {
-                    if (outcomes[cnt].Contains(@"Terminate the trial due to exhausting"))
+                    if (lstProcessOutput[cnt].Contains(@"Terminate the trial due to exhausting"))
                     {
                         _decision.Status = TreatmentDecisionStatus.tdsSTOP_TRIALCOMPLETE;
-                        _decision.ExtraInfo = outcomes[cnt];  //show it....
+                        _decision.ExtraInfo = lstProcessOutput[cnt];  //show it....
 
                         // Contour exhaustion ends the trial with MTD found at once and returns
                         // false, so the caller does not treat it as all doses too toxic.
                         return false; // must terminate this loop here, otherwise may get next terminate signal to overwrite this one 
                     }
-                    else if (outcomes[cnt].Contains(@"Terminate the trial because the lowest dose"))
+                    else if (lstProcessOutput[cnt].Contains(@"Terminate the trial because the lowest dose"))
                     {
                         iTooToxicCount++;
                         // -1 and -2 in column 0 mark lowest-dose-too-toxic and no-more-subtrials
@@ -879,15 +879,15 @@ namespace BOIN_Calculations
                         // unanimity check.
                         mDoseDecisions[cnt, 0] = -1;
                         _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY;
-                        _decision.ExtraInfo = outcomes[cnt];
+                        _decision.ExtraInfo = lstProcessOutput[cnt];
 
                     }
-                    else if (outcomes[cnt].Contains(@"Terminate the trial because there are no more subtrials"))
+                    else if (lstProcessOutput[cnt].Contains(@"Terminate the trial because there are no more subtrials"))
                     {
                         iMTDContourStopsEarlyCount++;
                         mDoseDecisions[cnt, 0] = -2;
                         _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY_CONVERGED;
-                        _decision.ExtraInfo = outcomes[cnt];
+                        _decision.ExtraInfo = lstProcessOutput[cnt];
 
 
                     }
@@ -895,18 +895,18 @@ namespace BOIN_Calculations
                     {
                         // Takes the first '(' and first ')' on the line, so an output like
                         // "c(1,5)" yields levels 1 and 5, stored as indices 0 and 4.
-                        int idxDose = outcomes[cnt].IndexOf("(");
-                        int idxDoseEnd = outcomes[cnt].IndexOf(")");
+                        int idxDose = lstProcessOutput[cnt].IndexOf("(");
+                        int idxDoseEnd = lstProcessOutput[cnt].IndexOf(")");
                         if (idxDose == -1 || idxDoseEnd == -1)
                         {
-                            throw new Exception(DisplayErrorMessage(outcomes[cnt]));
+                            throw new Exception(DisplayErrorMessage(lstProcessOutput[cnt]));
                         }
                         else
                         {
-                            String[] sDoses = outcomes[cnt].Substring(idxDose + 1, idxDoseEnd - idxDose - 1).Split(',');
+                            String[] sDoses = lstProcessOutput[cnt].Substring(idxDose + 1, idxDoseEnd - idxDose - 1).Split(',');
                             if (sDoses.Length != 2)
                             {
-                                throw new Exception(DisplayErrorMessage(outcomes[cnt]));
+                                throw new Exception(DisplayErrorMessage(lstProcessOutput[cnt]));
                             }
                             else
                             {
@@ -917,7 +917,7 @@ namespace BOIN_Calculations
                                 }
                                 catch
                                 {
-                                    throw new Exception(DisplayErrorMessage(outcomes[cnt]));
+                                    throw new Exception(DisplayErrorMessage(lstProcessOutput[cnt]));
                                 }
                             }
 
@@ -925,40 +925,40 @@ namespace BOIN_Calculations
                         // Status and ExtraInfo are overwritten by each line, so after the loop
                         // they reflect the last line R printed.
                         _decision.Status = TreatmentDecisionStatus.tdsGO;
-                        _decision.ExtraInfo = outcomes[cnt];
+                        _decision.ExtraInfo = lstProcessOutput[cnt];
                     }
                 }
                 else
                 {
-                    if (outcomes[cnt].Contains(@"Terminate the trial because the number of patients"))
+                    if (lstProcessOutput[cnt].Contains(@"Terminate the trial because the number of patients"))
                     {
                         _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY_CONVERGED;
-                        _decision.ExtraInfo = outcomes[cnt];  //show it....
+                        _decision.ExtraInfo = lstProcessOutput[cnt];  //show it....
 
                         return false; // must terminate this loop here, otherwise may get next terminate signal to overwrite this one 
                     }
-                    else if (outcomes[cnt].Contains(@"Terminate the trial because the lowest dose"))
+                    else if (lstProcessOutput[cnt].Contains(@"Terminate the trial because the lowest dose"))
                     {
                         iTooToxicCount++;
                         mDoseDecisions[cnt, 0] = -1;
                         _decision.Status = TreatmentDecisionStatus.tdsSTOP_EARLY;
-                        _decision.ExtraInfo = outcomes[cnt];
+                        _decision.ExtraInfo = lstProcessOutput[cnt];
 
                     }
                     else
                     {
-                        int idxDose = outcomes[cnt].IndexOf("(");
-                        int idxDoseEnd = outcomes[cnt].IndexOf(")");
+                        int idxDose = lstProcessOutput[cnt].IndexOf("(");
+                        int idxDoseEnd = lstProcessOutput[cnt].IndexOf(")");
                         if (idxDose == -1 || idxDoseEnd == -1)
                         {
-                            throw new Exception(DisplayErrorMessage(outcomes[cnt]));
+                            throw new Exception(DisplayErrorMessage(lstProcessOutput[cnt]));
                         }
                         else
                         {
-                            String[] sDoses = outcomes[cnt].Substring(idxDose + 1, idxDoseEnd - idxDose - 1).Split(',');
+                            String[] sDoses = lstProcessOutput[cnt].Substring(idxDose + 1, idxDoseEnd - idxDose - 1).Split(',');
                             if (sDoses.Length != 2)
                             {
-                                throw new Exception(DisplayErrorMessage(outcomes[cnt]));
+                                throw new Exception(DisplayErrorMessage(lstProcessOutput[cnt]));
                             }
                             else
                             {
@@ -969,21 +969,21 @@ namespace BOIN_Calculations
                                 }
                                 catch
                                 {
-                                    throw new Exception(DisplayErrorMessage(outcomes[cnt]));
+                                    throw new Exception(DisplayErrorMessage(lstProcessOutput[cnt]));
                                 }
                             }
 
                         }
                         _decision.Status = TreatmentDecisionStatus.tdsGO;
-                        _decision.ExtraInfo = outcomes[cnt];
+                        _decision.ExtraInfo = lstProcessOutput[cnt];
                     }
                 }
             }
 
             // True only when every output line said there are no more subtrials; with no output
             // lines at all both results are true.
-            boMTDContourStopsEarlyConverged = iMTDContourStopsEarlyCount == outcomes.Count;
-            return iTooToxicCount == outcomes.Count;
+            boMTDContourStopsEarlyConverged = iMTDContourStopsEarlyCount == lstProcessOutput.Count;
+            return iTooToxicCount == lstProcessOutput.Count;
         }
 
 
@@ -1233,13 +1233,13 @@ namespace BOIN_Calculations
             List<string> lstProcessOutput = new List<string>();
 
             // Save decision to external file (for debugging convenience)
-            StreamWriter sw2 = File.CreateText(Path.Combine(_sWorkingDirectory, "RstandardOutput.txt"));
+            StreamWriter swStandardOutput = File.CreateText(Path.Combine(_sWorkingDirectory, "RstandardOutput.txt"));
             while ((sOutputLine = srOutput.ReadLine()) != null)
             {
-                sw2.WriteLine(sOutputLine);
+                swStandardOutput.WriteLine(sOutputLine);
                 lstProcessOutput.Add(sOutputLine);
             }
-            sw2.Close();
+            swStandardOutput.Close();
 
             // The R output should be like:
             /*
@@ -1254,49 +1254,49 @@ namespace BOIN_Calculations
              *  Using update without 2-stage design 
             */
  
-            string CharTR = "";
-            char [] split_Char = new char[] {' '};
-            MTDstats s = new MTDstats();
+            string sLine = "";
+            char [] spaceSeparator = new char[] {' '};
+            MTDstats mtdStats = new MTDstats();
             int iMTD;
-            int MTD_line=0;
+            int iFirstDoseLine=0;
             for (int cnt = 0; cnt < lstProcessOutput.Count; cnt++)
             {
-                CharTR = lstProcessOutput[cnt];
-                if (CharTR.Contains("MTD"))
+                sLine = lstProcessOutput[cnt];
+                if (sLine.Contains("MTD"))
                 {
-                    String[] split_CharTR = CharTR.Split(split_Char, StringSplitOptions.RemoveEmptyEntries);
-                    Int32.TryParse(split_CharTR[split_CharTR.Length - 1], out iMTD);
+                    String[] sWords = sLine.Split(spaceSeparator, StringSplitOptions.RemoveEmptyEntries);
+                    Int32.TryParse(sWords[sWords.Length - 1], out iMTD);
                 }
-                else if (CharTR.Contains("Level"))
+                else if (sLine.Contains("Level"))
                 {
-                    MTD_line = cnt+1;
+                    iFirstDoseLine = cnt+1;
                 }
             }
-            char[] split_CharEach = new char[] {' ', '(', ',', ')'};
+            char[] fieldSeparators = new char[] {' ', '(', ',', ')'};
             double v;
             for (int cnt = 0; cnt < td.NumberOfDoses_DrugA; cnt++)
             {
-                String[] sCharEach = lstProcessOutput[MTD_line+cnt].Split(split_CharEach, StringSplitOptions.RemoveEmptyEntries);
-                if(!double.TryParse(sCharEach[1], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+                String[] sFields = lstProcessOutput[iFirstDoseLine+cnt].Split(fieldSeparators, StringSplitOptions.RemoveEmptyEntries);
+                if(!double.TryParse(sFields[1], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                 {
-                    throw new Exception(DisplayErrorMessage("Could not parse string"+sCharEach[1]+"to double"));
+                    throw new Exception(DisplayErrorMessage("Could not parse string"+sFields[1]+"to double"));
                 }
-                s.PostEstimate[cnt]= v; //posterior prob
-                if (!double.TryParse(sCharEach[2], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+                mtdStats.PostEstimate[cnt]= v; //posterior prob
+                if (!double.TryParse(sFields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                 {
-                    throw new Exception(DisplayErrorMessage("Could not parse string" + sCharEach[2] + "to double"));
+                    throw new Exception(DisplayErrorMessage("Could not parse string" + sFields[2] + "to double"));
                 }
-                s.Quantile_025[cnt] = v; //posterior 2.5%
-                if (!double.TryParse(sCharEach[3], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+                mtdStats.Quantile_025[cnt] = v; //posterior 2.5%
+                if (!double.TryParse(sFields[3], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                 {
-                    throw new Exception(DisplayErrorMessage("Could not parse string" + sCharEach[3] + "to double"));
+                    throw new Exception(DisplayErrorMessage("Could not parse string" + sFields[3] + "to double"));
                 }
-                s.Quantile_975[cnt] = v; //posterior 97.5%
-                if (!double.TryParse(sCharEach[4], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+                mtdStats.Quantile_975[cnt] = v; //posterior 97.5%
+                if (!double.TryParse(sFields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                 {
-                    throw new Exception(DisplayErrorMessage("Could not parse string" + sCharEach[4] + "to double"));
+                    throw new Exception(DisplayErrorMessage("Could not parse string" + sFields[4] + "to double"));
                 }
-                s.ProbOverdose[cnt] = v; //eli/saf
+                mtdStats.ProbOverdose[cnt] = v; //eli/saf
             }
 
             int idxDose = _sProcessOutput.IndexOf("(");
@@ -1319,7 +1319,7 @@ namespace BOIN_Calculations
                 }
 
             }
-            return s;
+            return mtdStats;
         }
 
         /// <summary>
