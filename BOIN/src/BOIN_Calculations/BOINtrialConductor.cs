@@ -38,7 +38,7 @@ namespace BOIN_Calculations
         private int _numTotalPending;
 
         /// <summary>
-        /// BOINsimulation boundaries in a 2 x n array
+        /// BOINsimulation boundaries in a 5 x n array (rows typed with BOINsimulation.eBoundaryTypes)
         /// </summary>
         private int[,] _mBoundaries = BOINsimulation.Boundaries;
 
