@@ -13,7 +13,7 @@ using S = QUASARIX.Pelnovan.Utilities.TreatmentDecisionStatus;
 
 namespace Tests.Conductor
 {
-    // B4: GetDecision runs R through an application folder laid out as the README shows:
+    // GetDecision runs R through an application folder laid out as the README shows:
     // <AppHome>/R holds the application's R scripts (BOIN/R) and bin/i386/Rscript.exe (stubs/R).
     // The conductor sets BOINsimulation's static boundaries, so it shares the BOIN tests' collection.
     [Collection("BOIN static state")]

@@ -7,7 +7,7 @@ namespace Tests.MNL
 {
     public class MnlTests
     {
-        // M1: CDF and CDFInverse on known values (reference values from R's p*/q* functions).
+        // CDF and CDFInverse on known values (reference values from R's p*/q* functions).
         [Fact]
         public void DistributionsCdfAndInverseAgree()
         {
@@ -49,7 +49,7 @@ namespace Tests.MNL
             Assert.Equal(0.499734038380736, new GammaDistribution(1e6, 1).CDF(999999), 8);
         }
 
-        // M2: each family fitted to a mean and variance reproduces them.
+        // Each family fitted to a mean and variance reproduces them.
         [Fact]
         public void FitsMeanAndVariance()
         {
@@ -70,7 +70,7 @@ namespace Tests.MNL
                 Family.GAMMA, 1, 0, out a, out b, out mean, out variance));
         }
 
-        // M3: each family fitted to two quantiles reproduces them; the second gamma case has a
+        // Each family fitted to two quantiles reproduces them; the second gamma case has a
         // quantile ratio of 1000, so the shape search halves far below 0.5.
         [Fact]
         public void FitsTwoQuantiles()
@@ -93,7 +93,7 @@ namespace Tests.MNL
                 Family.NORMAL, 1, 0.1, 2, 1.0, out a, out b, out p0, out p1));
         }
 
-        // M4: a system that needs pivoting; the caller's matrix and rhs are left alone, the
+        // A system that needs pivoting; the caller's matrix and rhs are left alone, the
         // solution is filled, setting the same matrix again gives the same determinant.
         [Fact]
         public void LinearSolverSolvesWithPivoting()
@@ -118,14 +118,13 @@ namespace Tests.MNL
             Assert.Throws<ApplicationException>(() => solver.SetMatrix(singular));
         }
 
-        // M5
         [Fact]
         public void SimpsonIntegratesSine()
         {
             Assert.Equal(2.0, SimpsonIntegrator.Integrate(Math.Sin, 0, Math.PI, 1e-10), 9);
         }
 
-        // M6: parse, arithmetic, norm, sort; enumeration stops at Length; entries grown back into
+        // Parse, arithmetic, norm, sort; enumeration stops at Length; entries grown back into
         // after a shrink are zero, within capacity and in a new array; without retainOldData
         // every entry is zero, also within capacity.
         [Fact]

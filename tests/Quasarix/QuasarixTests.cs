@@ -15,7 +15,7 @@ namespace Tests.Quasarix
 {
     public class QuasarixTests
     {
-        // Q1; the flowchart's non-ASCII text must survive (SetData once encoded ASCII), and a patient's
+        // The flowchart's non-ASCII text must survive (SetData once encoded ASCII), and a patient's
         // dates with their time of day when saved under one date culture and loaded under another.
         [Fact]
         public void SimDataSurvivesXmlRoundTrip()
@@ -63,7 +63,7 @@ namespace Tests.Quasarix
             Assert.Equal(new[] { "step 1", "10 µg/kg" }, back.Flowchart.TextData);
         }
 
-        // Q2; a file that fails to read must keep its name (it once had none).
+        // A file that fails to read must keep its name (it once had none).
         [Fact]
         public void FileProcessorReadsSortsAndSaves()
         {
@@ -126,7 +126,7 @@ namespace Tests.Quasarix
             }
         }
 
-        // Q3; DecisionTime must keep the time of day (it once gave the date only).
+        // DecisionTime must keep the time of day (it once gave the date only).
         [Fact]
         public void PatientAndDecisionRules()
         {
