@@ -23,14 +23,7 @@ namespace MNL
         #region Functions to set parameters
         public void SetParameters(double alpha, double beta)
         {
-            if (alpha <= 0 || beta <= 0)
-            {
-                string msg = string.Format(
-                    "Error: Beta parameters must be positive. Was given {0} and {1}.",
-                    alpha,
-                    beta);
-                throw new ArgumentException(msg);
-            }
+            DistributionParameters.CheckBothPositive("Beta parameters", alpha, beta);
             m_alpha = alpha;
             m_beta = beta;
         }

@@ -16,7 +16,7 @@ namespace MNL
     }
 
     //--------------------------------------------------------------------------------
-    // The argument count check of the two-parameter distributions' SetParameters(double[]).
+    // The checks shared by the two-parameter distributions' SetParameters.
     //--------------------------------------------------------------------------------
     internal static class DistributionParameters
     {
@@ -27,6 +27,20 @@ namespace MNL
                 string msg = string.Format(
                     "SetParameters takes 2 arguments. Called with {0} arguments.",
                     parameters.Length);
+                throw new ArgumentException(msg);
+            }
+        }
+
+        // Both parameters must be positive; what names them in the message.
+        internal static void CheckBothPositive(string what, double first, double second)
+        {
+            if (first <= 0 || second <= 0)
+            {
+                string msg = string.Format(
+                    "Error: {0} must be positive. Was given {1} and {2}.",
+                    what,
+                    first,
+                    second);
                 throw new ArgumentException(msg);
             }
         }

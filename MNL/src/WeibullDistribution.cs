@@ -23,14 +23,7 @@ namespace MNL
         #region Functions to set parameters
         public void SetParameters(double shape, double scale)
         {
-            if (shape <= 0 || scale <= 0)
-            {
-                string msg = string.Format(
-                    "Error: Weibull shape and scale must be positive. Was given {0} and {1}.",
-                    shape,
-                    scale);
-                throw new ArgumentException(msg);
-            }
+            DistributionParameters.CheckBothPositive("Weibull shape and scale", shape, scale);
             m_shape = shape;
             m_scale = scale;
         }
